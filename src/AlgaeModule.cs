@@ -394,7 +394,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // the result stays null and nothing becomes pending.
             for (int i = Mathf.Max(0, fromIndex); i < ops.Count; i++)
             {
-                if (ops[i].Type != LandscapeDeformOperationType.Dig) continue;
+                if (ops[i].Type != LandscapeDeformType.Carve) continue;
                 var b = ops[i].WorldBounds;
                 b.Expand(margin);
                 // Bounds? holds a copy, so the value is taken out, grown and stored back.
@@ -646,7 +646,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             for (int i = 0; i < ops.Count; i++)
             {
                 var op = ops[i];
-                if (op.Type != LandscapeDeformOperationType.Dig) continue;
+                if (op.Type != LandscapeDeformType.Carve) continue;
                 // The clear radius covers the carve radius, the blend margin, a noise allowance of
                 // 1.75x its amplitude and the extra rim. Example: radius 2, blend 0.5, noise 0.2,
                 // margin 0.35 gives 3.2.

@@ -5,16 +5,6 @@ using UnityEditor;
 
 namespace UltimateProceduralUnderwaterAndIslands
 {
-    public enum CreatureSwimMotionPreset
-    {
-        Custom,
-        Fish,
-        Shark,
-        Ray,
-        Jellyfish,
-        Crab
-    }
-
     /// <summary>
     /// Procedural pitch/yaw/roll wobble on a child mesh while creature scripts move the parent.
     /// Add manually to any spawned creature prefab, or use the Add Component menu.

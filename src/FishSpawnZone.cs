@@ -10,18 +10,6 @@ using UnityEngine;
 namespace UltimateProceduralUnderwaterAndIslands
 {
     /// <summary>
-    /// Each preset selects a fixed band in GetDepthFractions. Custom uses the group's own fraction
-    /// fields instead.
-    /// </summary>
-    public enum FishSpawnDepthZone
-    {
-        Custom,
-        NearSurface,
-        MidWater,
-        NearBottom
-    }
-
-    /// <summary>
     /// Being serializable lets lists of groups be edited inline in the inspector.
     /// </summary>
     [System.Serializable]

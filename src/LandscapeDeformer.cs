@@ -713,8 +713,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             float noiseAmp = op.NoiseAmplitude / scale;
             float noiseScale = Mathf.Max(op.NoiseScale / scale, 0.1f);
 
-            // Dig maps to 1, Fill to 2 and any other type to 0.
-            int typeCode = op.Type == LandscapeDeformType.Dig ? 1 : (op.Type == LandscapeDeformType.Fill ? 2 : 0);
+            // Carve maps to 1, Fill to 2 and any other type to 0.
+            int typeCode = op.Type == LandscapeDeformType.Carve ? 1 : (op.Type == LandscapeDeformType.Fill ? 2 : 0);
             // The target plane is mapped by converting the point at the op's centre XZ and the
             // plane height, keeping only the resulting density y.
             float targetY = gen.WorldToDensity(new Vector3(op.Center.x, op.TargetPlaneY, op.Center.z)).y;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 
 namespace UltimateProceduralUnderwaterAndIslands
 {
@@ -964,8 +965,21 @@ namespace UltimateProceduralUnderwaterAndIslands
             m.SetFloat("_RefractionEnabled", enableRefraction ? 1f : 0f);
         }
 
+        // Refraction samples the camera's opaque texture and the depth fade its depth texture, so
+        // URP must render both for the water to look right.
         void EnsureUrpCameraTextures()
         {
+            if (GraphicsSettings.currentRenderPipeline is UniversalRenderPipelineAsset urp)
+            {
+                urp.supportsCameraOpaqueTexture = true;
+                urp.supportsCameraDepthTexture = true;
+            }
+
+            Camera cam = Camera.main;
+            if (cam == null) return;
+            UniversalAdditionalCameraData cameraData = cam.GetUniversalAdditionalCameraData();
+            cameraData.requiresColorTexture = true;
+            cameraData.requiresDepthTexture = true;
         }
 
         // -------------------------------------------------------------- misc helpers --------
