@@ -82,8 +82,17 @@ namespace UltimateProceduralUnderwaterAndIslands
         /// </summary>
         public void DestroyOrDisable()
         {
-            if (Application.isPlaying) Destroy(gameObject);
-            else DestroyImmediate(gameObject);
+            if (Application.isPlaying)
+            {
+                // Leaving the holder at once keeps a rebuild later in the same frame from taking
+                // up a chunk that the end of the frame destroys.
+                transform.SetParent(null, false);
+                Destroy(gameObject);
+            }
+            else
+            {
+                DestroyImmediate(gameObject);
+            }
 
             if (this != null) gameObject.SetActive(false);
         }

@@ -580,6 +580,9 @@ namespace UltimateProceduralUnderwaterAndIslands
                 if (DensityBoundsOf(_ops[i]).Intersects(chunkDensityBounds))
                 {
                     _chunkScratch.Add(_ops[i]);
+                    // A full rebuild carves live ops too (e.g. just loaded ones), so the chunk is
+                    // tracked for ClearOperations to reopen.
+                    _everAffected.Add(generator.GetChunkCoordFromDensityCentre(centre));
                 }
             }
 

@@ -33,6 +33,9 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Vector3Int v && this == v;
 
+        /// <summary>"(x, y, z)", as Unity prints it (chunk and buffer names use it).</summary>
+        public override string ToString() => $"({x}, {y}, {z})";
+
         /// <summary>Combines the components; the same in every run.</summary>
         public override int GetHashCode()
         {
