@@ -36,6 +36,9 @@ namespace UltimateProceduralUnderwaterAndIslands
         /// <summary>True while flying; a double tap of Space switches it.</summary>
         public bool IsFlying { get; private set; }
 
+        /// <summary>Ground at most this far below the feet is stepped down onto instead of fallen to.</summary>
+        const float StickDistance = 0.3f;
+
         float _yaw;
         float _pitch;
         float _fallSpeed;
@@ -117,9 +120,9 @@ namespace UltimateProceduralUnderwaterAndIslands
             position.y -= _fallSpeed * Time.deltaTime;
 
             // The ray starts above the feet, so ground that rose under the last step is found too;
-            // the feet never sink below it.
+            // the feet never sink below it, and stay on ground that falls away under a step.
             if (CreatureLocomotionUtility.TryRaycastLandscape(position + Vector3.up * groundProbeHeight,
-                    groundProbeHeight + 500f, groundMask, out RaycastHit ground) && position.y <= ground.point.y)
+                    groundProbeHeight + 500f, groundMask, out RaycastHit ground) && position.y <= ground.point.y + StickDistance)
             {
                 position.y = ground.point.y;
                 _fallSpeed = 0f;
