@@ -569,8 +569,9 @@ namespace UltimateProceduralUnderwaterAndIslands
             foreach (MeshRenderer mr in renderers)
             {
                 if (mr == null) continue;
-                // ignore the water objects themselves when picking terrain bounds
-                if (mr.GetComponentInParent<WaterModule>() != null) continue;
+                // ignore the water objects themselves when picking terrain bounds (the module
+                // usually sits on the landscape object, above the terrain's own renderers)
+                if (mr.name == WaterObjectName) continue;
 
                 // The first renderer seeds the bounds. Encapsulating into a default Bounds would
                 // wrongly pull in the origin.

@@ -87,17 +87,20 @@ public static class Program
         Print("islands", $"{islands.IslandOpCount} build operations baked");
         caves.GenerateCaves();
         Print("caves", $"{caves.CaveCount} carve operations baked");
-        Print("water", water.HasGeneratedWater ? $"surface at y {water.SurfaceY}" : "none");
+        Print("water", water.HasGeneratedWater
+            ? $"surface at y {water.SurfaceY}, {water.CausticsHalfExtentsXZ.x * 2f:0.#} x {water.CausticsHalfExtentsXZ.y * 2f:0.#} m"
+            : "none");
 
         props.GenerateProps();
         Print("props", $"{props.PropCount} placed");
         fish.GenerateFish();
         Print("fish", $"{fish.FishCount} creatures spawned");
-        EngineHost.Step(2);
+        // Seaweed is scattered a few chunks a frame after the terrain's last rebuild.
+        EngineHost.Step(30);
         Print("seaweed", $"{Graphics.ProceduralDraws.Where(d => d.frame == Time.frameCount).Sum(d => d.count)} instances drawn this frame");
 
         // The player stands on the ground in the middle of the map and looks down at it.
-        if (Physics.Raycast(new Vector3(0f, 100f, 0f), Vector3.down, out RaycastHit ground, 200f))
+        if (Physics.Raycast(new Vector3(0f, 100f, 0f), Vector3.down, out RaycastHit ground, 200f, ~0, QueryTriggerInteraction.Ignore))
             player.transform.position = ground.point;
         // Moving the mouse down 600 pixels tilts the view 60 degrees towards the ground.
         Mouse.current.delta.SetValue(new Vector2(0f, -600f));
@@ -110,10 +113,10 @@ public static class Program
         EngineHost.Step(30);
         Print("shovel", $"{digs} digs, {landscape.Deformer.OperationCount} operations, pending rebuilds: {landscape.Deformer.HasPendingWork}");
 
-        Vector3[] before = fish.GetComponentsInChildren<FishSwimmer>().Select(f => f.transform.position).ToArray();
+        Transform[] creatures = Enumerable.Range(0, fish.FishCount).Select(i => fish.transform.Find("Fish").GetChild(i)).ToArray();
+        Vector3[] before = creatures.Select(c => c.position).ToArray();
         EngineHost.Step(120);
-        Vector3[] after = fish.GetComponentsInChildren<FishSwimmer>().Select(f => f.transform.position).ToArray();
-        Print("creatures", $"{before.Zip(after, (a, b) => a != b).Count(moved => moved)} of {before.Length} swimmers moved in 2 s");
+        Print("creatures", $"{creatures.Where((c, i) => c.position != before[i]).Count()} of {creatures.Length} creatures moved in 2 s");
         Print("player", $"standing at {player.transform.position}, flying: {controller.IsFlying}");
 
         EngineHost.Quit();

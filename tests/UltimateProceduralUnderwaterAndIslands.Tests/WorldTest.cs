@@ -59,6 +59,31 @@ public abstract class WorldTest : IDisposable
             : float.NaN;
     }
 
+    /// <summary>
+    /// A prefab placeholder: a root (carrying the given scripts) with a child unit cube renderer,
+    /// kept under an inactive holder as an asset is kept out of the scene; its clones are active.
+    /// </summary>
+    protected static GameObject Prefab(string name, params Type[] scripts)
+    {
+        var holder = new GameObject("Prefab assets");
+        holder.SetActive(false);
+        var root = new GameObject(name, scripts);
+        root.transform.SetParent(holder.transform, false);
+        var visual = new GameObject("visual");
+        visual.transform.SetParent(root.transform, false);
+        var mesh = new Mesh();
+        mesh.vertices = new[]
+        {
+            new Vector3(-0.5f, 0f, -0.5f), new Vector3(0.5f, 0f, -0.5f), new Vector3(0.5f, 1f, -0.5f), new Vector3(-0.5f, 1f, -0.5f),
+            new Vector3(-0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, 0.5f), new Vector3(0.5f, 1f, 0.5f), new Vector3(-0.5f, 1f, 0.5f)
+        };
+        mesh.triangles = new[] { 0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4, 3, 6, 2, 3, 7, 6, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5 };
+        mesh.RecalculateBounds();
+        visual.AddComponent<MeshFilter>().sharedMesh = mesh;
+        visual.AddComponent<MeshRenderer>();
+        return root;
+    }
+
     protected static void StartPlaying()
     {
         EngineHost.EnterPlayMode();
