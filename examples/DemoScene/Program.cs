@@ -37,6 +37,8 @@ public static class Program
         landscape.ColorRamp.mode = LandscapeColoringMode.HeightGradient;
         SetField(algae, "scatterCompute", Resources.Load<ComputeShader>("GrassScatter"));
         SetField(algae, "grassShader", Resources.Load<Shader>("Seaweed"));
+        // Every chunk's seaweed is drawn whatever the camera sees, so the printout counts it all.
+        SetField(algae, "enableDistanceLod", false);
 
         // A small world: 4 x 4 x 4 chunks of 16 m reach from y -32 to 32 around the seabed.
         SetField(landscape.MeshGenerator, "numChunks", new Vector3Int(4, 4, 4));
@@ -97,7 +99,8 @@ public static class Program
         Print("fish", $"{fish.FishCount} creatures spawned");
         // Seaweed is scattered a few chunks a frame after the terrain's last rebuild.
         EngineHost.Step(30);
-        Print("seaweed", $"{Graphics.ProceduralDraws.Where(d => d.frame == Time.frameCount).Sum(d => d.count)} instances drawn this frame");
+        int seaweed = SeaweedInstances();
+        Print("seaweed", $"{seaweed} instances placed on {Graphics.ProceduralDraws.Count(d => d.frame == Time.frameCount)} chunks");
 
         // The player stands on the ground in the middle of the map and looks down at it.
         if (Physics.Raycast(new Vector3(0f, 100f, 0f), Vector3.down, out RaycastHit ground, 200f, ~0, QueryTriggerInteraction.Ignore))
@@ -112,6 +115,7 @@ public static class Program
         Mouse.current.leftButton.SetPressed(false);
         EngineHost.Step(30);
         Print("shovel", $"{digs} digs, {landscape.Deformer.OperationCount} operations, pending rebuilds: {landscape.Deformer.HasPendingWork}");
+        Print("seaweed", $"{seaweed - SeaweedInstances()} instances culled by the digs");
 
         Transform[] creatures = Enumerable.Range(0, fish.FishCount).Select(i => fish.transform.Find("Fish").GetChild(i)).ToArray();
         Vector3[] before = creatures.Select(c => c.position).ToArray();
@@ -123,6 +127,20 @@ public static class Program
         Print("save", LandscapeDestructionStore.Exists("demo_scene")
             ? $"digging saved to {LandscapeDestructionStore.GetSavePath("demo_scene")}"
             : "nothing saved");
+    }
+
+    // The seaweed instances drawn in the last frame that have a place (a zero matrix draws nothing).
+    static int SeaweedInstances()
+    {
+        int placed = 0;
+        foreach (var draw in Graphics.ProceduralDraws.Where(d => d.frame == Time.frameCount))
+        {
+            ComputeBuffer buffer = draw.material.GetBuffer("_InstanceMatrices");
+            var matrices = new Matrix4x4[buffer.count];
+            buffer.GetData(matrices);
+            placed += matrices.Count(m => !m.Equals(default(Matrix4x4)));
+        }
+        return placed;
     }
 
     static void Print(string step, string result)
