@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UltimateProceduralUnderwaterAndIslands;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Xunit;
 
 /// <summary>
 /// Base of the tests that build a scene: a fresh scene and save folder for each test, and the
@@ -11,19 +13,29 @@ using UnityEngine.InputSystem;
 public abstract class WorldTest : IDisposable
 {
     readonly TempDataFolder _folder = new TempDataFolder();
+    readonly List<string> _exceptions = new List<string>();
 
     protected WorldTest()
     {
         EngineHost.NewScene("TestScene");
+        Application.logMessageReceived += CollectExceptions;
     }
 
     public void Dispose()
     {
         EngineHost.NewScene("TestScene");
+        Application.logMessageReceived -= CollectExceptions;
         Mouse.current.leftButton.SetPressed(false);
         Mouse.current.rightButton.SetPressed(false);
         Graphics.ProceduralDraws.Clear();
         _folder.Dispose();
+        // The engine logs an exception thrown by a script's message instead of passing it on.
+        Assert.Empty(_exceptions);
+    }
+
+    void CollectExceptions(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception) _exceptions.Add(condition + "\n" + stackTrace);
     }
 
     /// <summary>3 x 2 x 3 chunks of 16 m (x, z from -24 to 24, y from -16 to 16), seabed near y 12.</summary>
