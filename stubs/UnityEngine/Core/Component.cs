@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Component (something attached to a GameObject).
-using System;
-
 namespace UnityEngine
 {
     /// <summary>Base class of everything attached to a GameObject.</summary>
@@ -14,29 +12,10 @@ namespace UnityEngine
         /// <summary>The Transform of the object this component is attached to.</summary>
         public Transform transform => _gameObject.transform;
 
-        /// <summary>The tag of the object this component is attached to.</summary>
-        public string tag
-        {
-            get { return _gameObject.tag; }
-            set { _gameObject.tag = value; }
-        }
-
-        /// <summary>Whether the object this component is attached to has the tag.</summary>
-        public bool CompareTag(string tag)
-        {
-            return _gameObject.CompareTag(tag);
-        }
-
         /// <summary>The first component of the type on the same object, or null.</summary>
         public T GetComponent<T>()
         {
             return _gameObject.GetComponent<T>();
-        }
-
-        /// <summary>The first component of the type on the same object, or null.</summary>
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
         }
 
         /// <summary>Finds the first component of the type on the same object.</summary>
@@ -73,12 +52,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return _gameObject.GetComponentInParent<T>();
-        }
-
-        /// <summary>The first component of the type on the object or a parent.</summary>
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            return _gameObject.GetComponentInParent<T>(includeInactive);
         }
 
         // Host side (not Unity API): a component's name is its GameObject's name.

@@ -7,22 +7,10 @@ namespace UnityEngine
     /// <summary>Writes messages to the console.</summary>
     public static class Debug
     {
-        /// <summary>Logs a message.</summary>
-        public static void Log(object message)
-        {
-            Write(LogType.Log, message);
-        }
-
         /// <summary>Logs a message about the given object.</summary>
         public static void Log(object message, Object context)
         {
             Write(LogType.Log, message);
-        }
-
-        /// <summary>Logs a warning.</summary>
-        public static void LogWarning(object message)
-        {
-            Write(LogType.Warning, message);
         }
 
         /// <summary>Logs a warning about the given object.</summary>

@@ -9,7 +9,6 @@ namespace UnityEngine
     /// <summary>An object in the scene: a Transform plus the components added to it.</summary>
     public sealed class GameObject : Object
     {
-        const string DefaultName = "New Game Object";
         const string DefaultTag = "Untagged";
 
         readonly List<Component> _components = new List<Component>();
@@ -17,11 +16,6 @@ namespace UnityEngine
         bool _activeSelf = true;
         int _layer;
         string _tag = DefaultTag;
-
-        public GameObject()
-            : this(DefaultName)
-        {
-        }
 
         public GameObject(string name)
         {

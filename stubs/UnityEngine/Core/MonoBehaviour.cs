@@ -45,12 +45,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Stops every coroutine started by this behaviour.</summary>
-        public void StopAllCoroutines()
-        {
-            CoroutineScheduler.StopAll(this);
-        }
-
         // Host side (not Unity API): the messages this script's type declares.
         internal MessageSet Messages => _messages ?? (_messages = MessageSet.ForType(GetType()));
 

@@ -56,7 +56,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value.x, value.y, value.z); }
         }
 
         /// <summary>
@@ -88,25 +87,10 @@ namespace UnityEngine
         /// <summary>The green axis (local +Y) in world space.</summary>
         public Vector3 up => rotation * Vector3.up;
 
-        /// <summary>The parent, or null for a root object. Setting it keeps the world pose.</summary>
+        /// <summary>The parent, or null for a root object.</summary>
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value, true); }
-        }
-
-        /// <summary>The topmost transform of the hierarchy.</summary>
-        public Transform root
-        {
-            get
-            {
-                Transform current = this;
-                while (current.HasParent)
-                {
-                    current = current._parent;
-                }
-                return current;
-            }
         }
 
         /// <summary>Number of direct children.</summary>
@@ -136,12 +120,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sets the parent, keeping the world position, rotation and scale.</summary>
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
-
         /// <summary>
         /// Sets the parent. With worldPositionStays the world pose is kept (the local values
         /// change); without it the local values are kept (the world pose changes).
@@ -150,6 +128,7 @@ namespace UnityEngine
         {
             if (parent == null)
             {
+                // A destroyed parent compares equal to null: it becomes a real null (no parent).
                 parent = null;
             }
             if (ReferenceEquals(parent, _parent) || IsDestroyed)
@@ -260,12 +239,6 @@ namespace UnityEngine
             Vector3 inParent = HasParent ? _parent.InverseTransformPoint(position) : position;
             Vector3 unrotated = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
             return Vector3.Scale(unrotated, InverseScale(_localScale));
-        }
-
-        /// <summary>A direction from local space to world space (rotation only).</summary>
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
         }
 
         /// <summary>A direction from world space to local space (rotation only).</summary>

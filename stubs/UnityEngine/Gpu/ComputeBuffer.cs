@@ -127,13 +127,6 @@ namespace UnityEngine
             MemoryMarshal.Write(target.AsSpan(dstOffsetBytes), in value);
         }
 
-        // Host side (not Unity API): the contents as elements of T, for the CPU ports of kernels.
-        internal Span<T> AsSpan<T>() where T : struct
-        {
-            CheckStride<T>();
-            return MemoryMarshal.Cast<byte, T>(Data.AsSpan());
-        }
-
         // Host side (not Unity API): HLSL Append on an Append buffer: writes at the counter and
         // increments it. As on a GPU, the counter still grows past the end but the write is dropped.
         internal void Append<T>(T value) where T : struct

@@ -100,8 +100,6 @@ namespace UnityEngine
             slot[3] = BitConverter.SingleToUInt32Bits(val.w);
         }
 
-        public void SetVector(int nameID, Vector4 val) => SetVector(PropertyName(nameID), val);
-
         /// <summary>Stored column by column, the memory layout of Matrix4x4 and of HLSL's float4x4.</summary>
         public void SetMatrix(string name, Matrix4x4 val)
         {

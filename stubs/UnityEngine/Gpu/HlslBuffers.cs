@@ -16,8 +16,6 @@ namespace UnityEngine
             _view = new RWStructuredBuffer<T>(buffer);
         }
 
-        public int Length => _view.Length;
-
         public ref readonly T this[int index] => ref _view[index];
 
         public ref readonly T this[uint index] => ref _view[index];
@@ -46,8 +44,6 @@ namespace UnityEngine
             _stride = buffer.stride;
             _label = buffer.Label;
         }
-
-        public int Length => _count;
 
         public ref T this[int index] => ref Element(index);
 

@@ -11,12 +11,9 @@ namespace Unity.Collections
             _items = items;
         }
 
-        public int Length => _items?.Length ?? 0;
-
         public T this[int index]
         {
             get => _items[index];
-            set => _items[index] = value;
         }
 
         /// <summary>A new managed copy of the elements.</summary>

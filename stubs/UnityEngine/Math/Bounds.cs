@@ -17,33 +17,28 @@ namespace UnityEngine
         public Vector3 center
         {
             get => m_Center;
-            set => m_Center = value;
         }
 
         /// <summary>The total size (twice the extents).</summary>
         public Vector3 size
         {
             get => m_Extents * 2f;
-            set => m_Extents = value * 0.5f;
         }
 
         /// <summary>Half the size.</summary>
         public Vector3 extents
         {
             get => m_Extents;
-            set => m_Extents = value;
         }
 
         public Vector3 min
         {
             get => m_Center - m_Extents;
-            set => SetMinMax(value, max);
         }
 
         public Vector3 max
         {
             get => m_Center + m_Extents;
-            set => SetMinMax(min, value);
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)

@@ -9,7 +9,6 @@ namespace UnityEngine
         public int value
         {
             get => m_Mask;
-            set => m_Mask = value;
         }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;

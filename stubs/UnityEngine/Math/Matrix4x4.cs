@@ -34,12 +34,6 @@ namespace UnityEngine
             m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
         }
 
-        public static Matrix4x4 identity => new Matrix4x4(
-            new Vector4(1f, 0f, 0f, 0f),
-            new Vector4(0f, 1f, 0f, 0f),
-            new Vector4(0f, 0f, 1f, 0f),
-            new Vector4(0f, 0f, 0f, 1f));
-
         /// <summary>Element by row and column.</summary>
         public float this[int row, int column]
         {
@@ -98,63 +92,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The inverse matrix; the zero matrix when this one is singular.</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                // Cofactor expansion on the 2x2 sub-determinants of the top and bottom row pairs.
-                float a2323 = m22 * m33 - m23 * m32;
-                float a1323 = m21 * m33 - m23 * m31;
-                float a1223 = m21 * m32 - m22 * m31;
-                float a0323 = m20 * m33 - m23 * m30;
-                float a0223 = m20 * m32 - m22 * m30;
-                float a0123 = m20 * m31 - m21 * m30;
-                float a2313 = m12 * m33 - m13 * m32;
-                float a1313 = m11 * m33 - m13 * m31;
-                float a1213 = m11 * m32 - m12 * m31;
-                float a2312 = m12 * m23 - m13 * m22;
-                float a1312 = m11 * m23 - m13 * m21;
-                float a1212 = m11 * m22 - m12 * m21;
-                float a0313 = m10 * m33 - m13 * m30;
-                float a0213 = m10 * m32 - m12 * m30;
-                float a0312 = m10 * m23 - m13 * m20;
-                float a0212 = m10 * m22 - m12 * m20;
-                float a0113 = m10 * m31 - m11 * m30;
-                float a0112 = m10 * m21 - m11 * m20;
-
-                float determinant =
-                    m00 * (m11 * a2323 - m12 * a1323 + m13 * a1223) -
-                    m01 * (m10 * a2323 - m12 * a0323 + m13 * a0223) +
-                    m02 * (m10 * a1323 - m11 * a0323 + m13 * a0123) -
-                    m03 * (m10 * a1223 - m11 * a0223 + m12 * a0123);
-                if (determinant == 0f || float.IsNaN(determinant))
-                {
-                    return new Matrix4x4();
-                }
-
-                float d = 1f / determinant;
-                Matrix4x4 r = new Matrix4x4();
-                r.m00 = d * (m11 * a2323 - m12 * a1323 + m13 * a1223);
-                r.m01 = d * -(m01 * a2323 - m02 * a1323 + m03 * a1223);
-                r.m02 = d * (m01 * a2313 - m02 * a1313 + m03 * a1213);
-                r.m03 = d * -(m01 * a2312 - m02 * a1312 + m03 * a1212);
-                r.m10 = d * -(m10 * a2323 - m12 * a0323 + m13 * a0223);
-                r.m11 = d * (m00 * a2323 - m02 * a0323 + m03 * a0223);
-                r.m12 = d * -(m00 * a2313 - m02 * a0313 + m03 * a0213);
-                r.m13 = d * (m00 * a2312 - m02 * a0312 + m03 * a0212);
-                r.m20 = d * (m10 * a1323 - m11 * a0323 + m13 * a0123);
-                r.m21 = d * -(m00 * a1323 - m01 * a0323 + m03 * a0123);
-                r.m22 = d * (m00 * a1313 - m01 * a0313 + m03 * a0113);
-                r.m23 = d * -(m00 * a1312 - m01 * a0312 + m03 * a0112);
-                r.m30 = d * -(m10 * a1223 - m11 * a0223 + m12 * a0123);
-                r.m31 = d * (m00 * a1223 - m01 * a0223 + m02 * a0123);
-                r.m32 = d * -(m00 * a1213 - m01 * a0213 + m02 * a0113);
-                r.m33 = d * (m00 * a1212 - m01 * a0212 + m02 * a0112);
-                return r;
-            }
-        }
-
         /// <summary>Translation * Rotation * Scale: scales, then rotates, then moves a point.</summary>
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -168,20 +105,6 @@ namespace UnityEngine
                 new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
-        public Vector4 GetRow(int index) =>
-            new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        /// <summary>Transforms a point with the full matrix, dividing by the resulting w.</summary>
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            float px = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            float py = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            float pz = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float pw = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            float inverseW = 1f / pw;
-            return new Vector3(px * inverseW, py * inverseW, pz * inverseW);
-        }
-
         /// <summary>Transforms a point with the top three rows only (an affine transform).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
@@ -189,15 +112,6 @@ namespace UnityEngine
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,
                 m10 * point.x + m11 * point.y + m12 * point.z + m13,
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        }
-
-        /// <summary>Transforms a direction (no translation).</summary>
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)

@@ -17,16 +17,11 @@ namespace UnityEngine
         public Vector3 normal
         {
             get => m_Normal;
-            set => m_Normal = value;
         }
 
         public float distance
         {
             get => m_Distance;
-            set => m_Distance = value;
         }
-
-        /// <summary>Signed distance from the plane to point (positive on the normal's side).</summary>
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
     }
 }

@@ -168,12 +168,6 @@ namespace UnityEngine
             return SlerpUnclamped(from, to, MathF.Min(1f, maxDegreesDelta / angle));
         }
 
-        /// <summary>Spherical interpolation along the shorter arc; t is clamped to [0, 1].</summary>
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
         private static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float cosine = Dot(a, b);

@@ -17,17 +17,12 @@ namespace UnityEngine
         public Vector3 origin
         {
             get => m_Origin;
-            set => m_Origin = value;
         }
 
-        /// <summary>Always unit length (normalised when set).</summary>
+        /// <summary>Always unit length.</summary>
         public Vector3 direction
         {
             get => m_Direction;
-            set => m_Direction = value.normalized;
         }
-
-        /// <summary>The point distance units along the ray.</summary>
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 }

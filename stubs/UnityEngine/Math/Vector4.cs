@@ -19,8 +19,5 @@ namespace UnityEngine
 
         /// <summary>w becomes 0.</summary>
         public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-
-        /// <summary>Drops w.</summary>
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
     }
 }

@@ -11,11 +11,11 @@ namespace UnityEngine
         /// <summary>Every layer.</summary>
         public const int AllLayers = ~0;
 
-        /// <summary>The acceleration of gravity applied to rigidbodies that use it.</summary>
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        /// <summary>The acceleration of gravity applied to rigidbodies.</summary>
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         /// <summary>Whether queries with <see cref="QueryTriggerInteraction.UseGlobal"/> hit trigger colliders.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesHitTriggers { get; } = true;
 
         /// <summary>Casts a ray; answers the nearest collider hit within maxDistance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,

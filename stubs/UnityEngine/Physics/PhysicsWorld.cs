@@ -120,7 +120,6 @@ namespace UnityEngine
             hit.hitNormal = new Vector3(normal.X, normal.Y, normal.Z);
             hit.hitDistance = distance;
             hit.hitCollider = collider;
-            hit.hitTriangleIndex = triangle;
             return true;
         }
 
@@ -255,7 +254,6 @@ namespace UnityEngine
                     hit.hitNormal = new Vector3(normal.X, normal.Y, normal.Z);
                     hit.hitDistance = distance;
                     hit.hitCollider = collider;
-                    hit.hitTriangleIndex = triangle;
                     best = distance;
                     found = true;
                 }
@@ -270,7 +268,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The Play-mode step (once per frame, before Update): moves non-kinematic rigidbodies, then
+        /// The Play-mode step (once per frame, before Update): moves the rigidbodies, then
         /// sends OnTriggerEnter to both objects of every pair that started to overlap this frame.
         /// </summary>
         static void Step()
@@ -308,18 +306,15 @@ namespace UnityEngine
             for (int i = 0; i < stepBodies.Count; i++)
             {
                 Rigidbody body = stepBodies[i];
-                if (body == null || body.isKinematic || body.gameObject == null || !body.gameObject.activeInHierarchy)
+                if (body == null || body.gameObject == null || !body.gameObject.activeInHierarchy)
                 {
                     continue;
                 }
 
                 Vector3 velocity = body.linearVelocity;
-                if (body.useGravity)
-                {
-                    velocity = new Vector3(velocity.x + gravity.x * deltaTime, velocity.y + gravity.y * deltaTime,
-                        velocity.z + gravity.z * deltaTime);
-                    body.linearVelocity = velocity;
-                }
+                velocity = new Vector3(velocity.x + gravity.x * deltaTime, velocity.y + gravity.y * deltaTime,
+                    velocity.z + gravity.z * deltaTime);
+                body.linearVelocity = velocity;
 
                 if (velocity.x != 0f || velocity.y != 0f || velocity.z != 0f)
                 {

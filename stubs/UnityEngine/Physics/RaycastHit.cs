@@ -9,36 +9,26 @@ namespace UnityEngine
         internal Vector3 hitNormal;
         internal float hitDistance;
         internal Collider hitCollider;
-        internal int hitTriangleIndex;
 
         /// <summary>The impact point in world space.</summary>
         public Vector3 point
         {
             get { return hitPoint; }
-            set { hitPoint = value; }
         }
 
         /// <summary>The normal of the surface that was hit, in world space.</summary>
         public Vector3 normal
         {
             get { return hitNormal; }
-            set { hitNormal = value; }
         }
 
         /// <summary>The distance from the ray's origin to the impact point (for sweeps, how far the shape travelled).</summary>
         public float distance
         {
             get { return hitDistance; }
-            set { hitDistance = value; }
         }
 
         /// <summary>The collider that was hit, or null.</summary>
         public Collider collider => hitCollider;
-
-        /// <summary>The transform of the collider that was hit, or null.</summary>
-        public Transform transform => hitCollider != null ? hitCollider.transform : null;
-
-        /// <summary>The index of the triangle that was hit on a mesh collider, otherwise -1.</summary>
-        public int triangleIndex => hitCollider is MeshCollider ? hitTriangleIndex : -1;
     }
 }

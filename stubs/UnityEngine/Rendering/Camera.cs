@@ -55,28 +55,24 @@ namespace UnityEngine
         public float fieldOfView
         {
             get { return _fieldOfView; }
-            set { _fieldOfView = value; }
         }
 
         /// <summary>Distance of the near clipping plane.</summary>
         public float nearClipPlane
         {
             get { return _nearClipPlane; }
-            set { _nearClipPlane = value; }
         }
 
         /// <summary>Distance of the far clipping plane.</summary>
         public float farClipPlane
         {
             get { return _farClipPlane; }
-            set { _farClipPlane = value; }
         }
 
-        /// <summary>Width divided by height of the view (the screen's, 16:9, until set).</summary>
+        /// <summary>Width divided by height of the view (the screen's, 16:9).</summary>
         public float aspect
         {
             get { return _aspect; }
-            set { _aspect = value; }
         }
     }
 }

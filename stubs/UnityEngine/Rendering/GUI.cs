@@ -99,7 +99,7 @@ namespace UnityEngine
     public static class GUI
     {
         /// <summary>The current skin.</summary>
-        public static GUISkin skin { get; set; } = new GUISkin();
+        public static GUISkin skin { get; } = new GUISkin();
 
         /// <summary>Shows a text label (no-op).</summary>
         public static void Label(Rect position, GUIContent content, GUIStyle style) { }

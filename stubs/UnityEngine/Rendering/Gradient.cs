@@ -65,14 +65,6 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys
         {
             get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = SortedColorKeys(value); }
-        }
-
-        /// <summary>The alpha keys, ordered by time (a copy).</summary>
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = SortedAlphaKeys(value); }
         }
 
         /// <summary>Replaces all colour and alpha keys.</summary>

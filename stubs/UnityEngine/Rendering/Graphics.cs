@@ -7,17 +7,11 @@ namespace UnityEngine
     /// <summary>Immediate draw calls. Nothing is drawn; each call is recorded for the host to read.</summary>
     public static class Graphics
     {
-        // Host side (not Unity API): one DrawMeshInstancedProcedural call as it was made.
+        // Host side (not Unity API): what the host reads of one DrawMeshInstancedProcedural call.
         public sealed class ProceduralDraw
         {
-            public Mesh mesh;
-            public int submeshIndex;
             public Material material;
-            public Bounds bounds;
             public int count;
-            public ShadowCastingMode castShadows;
-            public bool receiveShadows;
-            public int layer;
 
             /// <summary>Time.frameCount when the call was made.</summary>
             public int frame;
@@ -40,14 +34,8 @@ namespace UnityEngine
         {
             ProceduralDraws.Add(new ProceduralDraw
             {
-                mesh = mesh,
-                submeshIndex = submeshIndex,
                 material = material,
-                bounds = bounds,
                 count = count,
-                castShadows = castShadows,
-                receiveShadows = receiveShadows,
-                layer = layer,
                 frame = Time.frameCount
             });
         }

@@ -2,23 +2,19 @@
 namespace UnityEngine.InputSystem.Controls
 {
     /// <summary>
-    /// A button. The host presses and releases it between frames (SetPressed); the change shows
-    /// as wasPressedThisFrame / wasReleasedThisFrame during the first frame that runs after it.
+    /// A button. The host presses and releases it between frames (SetPressed); a press shows
+    /// as wasPressedThisFrame during the first frame that runs after it.
     /// </summary>
     public class ButtonControl
     {
         private bool _pressed;
         private int _pressFrame = -1;
-        private int _releaseFrame = -1;
 
         /// <summary>Whether the button is down.</summary>
         public bool isPressed => _pressed;
 
         /// <summary>Whether the button went down in this frame.</summary>
         public bool wasPressedThisFrame => _pressed && Time.frameCount == _pressFrame;
-
-        /// <summary>Whether the button went up in this frame.</summary>
-        public bool wasReleasedThisFrame => !_pressed && Time.frameCount == _releaseFrame;
 
         // Host side (not Unity API): presses or releases the button; the change counts for the next frame that runs.
         public void SetPressed(bool pressed)
@@ -32,10 +28,6 @@ namespace UnityEngine.InputSystem.Controls
             if (pressed)
             {
                 _pressFrame = Time.frameCount + 1;
-            }
-            else
-            {
-                _releaseFrame = Time.frameCount + 1;
             }
         }
     }

@@ -60,8 +60,5 @@ namespace UnityEngine.InputSystem
 
         /// <summary>The left Ctrl key.</summary>
         public KeyControl leftCtrlKey { get; } = new KeyControl();
-
-        /// <summary>The Escape key.</summary>
-        public KeyControl escapeKey { get; } = new KeyControl();
     }
 }

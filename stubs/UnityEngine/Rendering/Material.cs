@@ -43,9 +43,6 @@ namespace UnityEngine
         public bool enableInstancing { get; set; }
 
         /// <summary>Whether the shader declares the property.</summary>
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-
-        /// <summary>Whether the shader declares the property.</summary>
         public bool HasProperty(int nameID)
         {
             Shader current = shader;
@@ -61,21 +58,12 @@ namespace UnityEngine
         /// <summary>Sets an integer value (kept as a float, as Unity does).</summary>
         public void SetInt(string name, int value) { SetFloat(Shader.PropertyToID(name), value); }
 
-        /// <summary>Sets an integer value (kept as a float, as Unity does).</summary>
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-
-        /// <summary>Sets a color value.</summary>
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-
         /// <summary>Sets a color value (colors and vectors share their storage).</summary>
         public void SetColor(int nameID, Color value)
         {
             _colors[nameID] = value;
             _vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a);
         }
-
-        /// <summary>Sets a vector value.</summary>
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 
         /// <summary>Sets a vector value (colors and vectors share their storage).</summary>
         public void SetVector(int nameID, Vector4 value)
@@ -85,13 +73,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sets a texture.</summary>
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-
-        /// <summary>Sets a texture.</summary>
         public void SetTexture(int nameID, Texture value) { _textures[nameID] = value; }
-
-        /// <summary>Sets a compute buffer.</summary>
-        public void SetBuffer(string name, ComputeBuffer value) { SetBuffer(Shader.PropertyToID(name), value); }
 
         /// <summary>Sets a compute buffer.</summary>
         public void SetBuffer(int nameID, ComputeBuffer value) { _buffers[nameID] = value; }
@@ -101,12 +83,6 @@ namespace UnityEngine
 
         /// <summary>Gets a float value (0 when never set).</summary>
         public float GetFloat(int nameID) { return _floats.TryGetValue(nameID, out float value) ? value : 0f; }
-
-        /// <summary>Gets an integer value (0 when never set).</summary>
-        public int GetInt(string name) { return GetInt(Shader.PropertyToID(name)); }
-
-        /// <summary>Gets an integer value (0 when never set).</summary>
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         /// <summary>Gets a color value (clear black when never set).</summary>
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }

@@ -58,20 +58,6 @@ namespace UnityEngine
             set { SetTriangles(value, 0); }
         }
 
-        /// <summary>Vertex normals (the getter returns a copy).</summary>
-        public Vector3[] normals
-        {
-            get { return (Vector3[])_normals.Clone(); }
-            set { SetNormals(value); }
-        }
-
-        /// <summary>Vertex tangents (the getter returns a copy).</summary>
-        public Vector4[] tangents
-        {
-            get { return (Vector4[])_tangents.Clone(); }
-            set { SetTangents(value); }
-        }
-
         /// <summary>The first uv channel (the getter returns a copy).</summary>
         public Vector2[] uv
         {

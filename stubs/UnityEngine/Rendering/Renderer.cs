@@ -6,7 +6,6 @@ namespace UnityEngine
     /// <summary>How a renderer writes motion vectors.</summary>
     public enum MotionVectorGenerationMode
     {
-        Camera = 0,
         Object = 1,
         ForceNoMotion = 2
     }
@@ -18,52 +17,16 @@ namespace UnityEngine
     public abstract class Renderer : Component
     {
         // Serialized fields, so that Instantiate copies a renderer's settings as Unity does.
-        [SerializeField] private bool _enabled = true;
         [SerializeField] private Material _sharedMaterial;
         [SerializeField] private ShadowCastingMode _shadowCastingMode = ShadowCastingMode.On;
         [SerializeField] private bool _receiveShadows = true;
         [SerializeField] private MotionVectorGenerationMode _motionVectorGenerationMode = MotionVectorGenerationMode.Object;
-        private Material _instanceMaterial;
-
-        /// <summary>Whether the renderer draws.</summary>
-        public bool enabled
-        {
-            get { return _enabled; }
-            set { _enabled = value; }
-        }
 
         /// <summary>The material, possibly shared with other renderers.</summary>
         public Material sharedMaterial
         {
             get { return _sharedMaterial; }
             set { _sharedMaterial = value; }
-        }
-
-        /// <summary>
-        /// This renderer's own material: the shared one is copied on first access (named
-        /// "... (Instance)") and used from then on, as Unity does.
-        /// </summary>
-        public Material material
-        {
-            get
-            {
-                if (_sharedMaterial == null)
-                {
-                    return null;
-                }
-                if (!ReferenceEquals(_sharedMaterial, _instanceMaterial))
-                {
-                    _instanceMaterial = new Material(_sharedMaterial);
-                    _instanceMaterial.name = _sharedMaterial.name + " (Instance)";
-                    _sharedMaterial = _instanceMaterial;
-                }
-                return _instanceMaterial;
-            }
-            set
-            {
-                _instanceMaterial = value;
-                _sharedMaterial = value;
-            }
         }
 
         /// <summary>Whether and how the renderer casts shadows.</summary>

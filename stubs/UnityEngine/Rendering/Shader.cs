@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// A render shader: its name and the property names its Properties block declares, plus the
-    /// global shader values and keywords.
+    /// global shader values.
     /// </summary>
     public sealed class Shader : Object
     {
@@ -22,10 +22,7 @@ namespace UnityEngine
         private static Shader _builtInColored;
 
         private static readonly Dictionary<int, float> GlobalFloats = new Dictionary<int, float>();
-        private static readonly Dictionary<int, Color> GlobalColors = new Dictionary<int, Color>();
         private static readonly Dictionary<int, Vector4> GlobalVectors = new Dictionary<int, Vector4>();
-        private static readonly Dictionary<int, Texture> GlobalTextures = new Dictionary<int, Texture>();
-        private static readonly HashSet<string> GlobalKeywords = new HashSet<string>(StringComparer.Ordinal);
 
         private readonly HashSet<int> _propertyIds = new HashSet<int>();
 
@@ -147,42 +144,19 @@ namespace UnityEngine
         }
 
         /// <summary>Sets a global float property for all shaders.</summary>
-        public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
-
-        /// <summary>Sets a global float property for all shaders.</summary>
         public static void SetGlobalFloat(int nameID, float value) { GlobalFloats[nameID] = value; }
-
-        /// <summary>Sets a global integer property (stored as a float, as Unity does).</summary>
-        public static void SetGlobalInt(string name, int value) { SetGlobalFloat(PropertyToID(name), value); }
-
-        /// <summary>Sets a global integer property (stored as a float, as Unity does).</summary>
-        public static void SetGlobalInt(int nameID, int value) { SetGlobalFloat(nameID, value); }
-
-        /// <summary>Sets a global color property for all shaders.</summary>
-        public static void SetGlobalColor(string name, Color value) { SetGlobalColor(PropertyToID(name), value); }
 
         /// <summary>Sets a global color property for all shaders.</summary>
         public static void SetGlobalColor(int nameID, Color value)
         {
-            GlobalColors[nameID] = value;
             GlobalVectors[nameID] = new Vector4(value.r, value.g, value.b, value.a);
         }
-
-        /// <summary>Sets a global vector property for all shaders.</summary>
-        public static void SetGlobalVector(string name, Vector4 value) { SetGlobalVector(PropertyToID(name), value); }
 
         /// <summary>Sets a global vector property for all shaders.</summary>
         public static void SetGlobalVector(int nameID, Vector4 value)
         {
             GlobalVectors[nameID] = value;
-            GlobalColors[nameID] = new Color(value.x, value.y, value.z, value.w);
         }
-
-        /// <summary>Sets a global texture property for all shaders.</summary>
-        public static void SetGlobalTexture(string name, Texture value) { SetGlobalTexture(PropertyToID(name), value); }
-
-        /// <summary>Sets a global texture property for all shaders.</summary>
-        public static void SetGlobalTexture(int nameID, Texture value) { GlobalTextures[nameID] = value; }
 
         /// <summary>Gets a global float property (0 when never set).</summary>
         public static float GetGlobalFloat(string name) { return GetGlobalFloat(PropertyToID(name)); }
@@ -190,38 +164,11 @@ namespace UnityEngine
         /// <summary>Gets a global float property (0 when never set).</summary>
         public static float GetGlobalFloat(int nameID) { return GlobalFloats.TryGetValue(nameID, out float value) ? value : 0f; }
 
-        /// <summary>Gets a global integer property (0 when never set).</summary>
-        public static int GetGlobalInt(string name) { return GetGlobalInt(PropertyToID(name)); }
-
-        /// <summary>Gets a global integer property (0 when never set).</summary>
-        public static int GetGlobalInt(int nameID) { return (int)GetGlobalFloat(nameID); }
-
-        /// <summary>Gets a global color property (clear black when never set).</summary>
-        public static Color GetGlobalColor(string name) { return GetGlobalColor(PropertyToID(name)); }
-
-        /// <summary>Gets a global color property (clear black when never set).</summary>
-        public static Color GetGlobalColor(int nameID) { return GlobalColors.TryGetValue(nameID, out Color value) ? value : new Color(0f, 0f, 0f, 0f); }
-
         /// <summary>Gets a global vector property (zero when never set).</summary>
         public static Vector4 GetGlobalVector(string name) { return GetGlobalVector(PropertyToID(name)); }
 
         /// <summary>Gets a global vector property (zero when never set).</summary>
         public static Vector4 GetGlobalVector(int nameID) { return GlobalVectors.TryGetValue(nameID, out Vector4 value) ? value : new Vector4(0f, 0f, 0f, 0f); }
-
-        /// <summary>Gets a global texture property (null when never set).</summary>
-        public static Texture GetGlobalTexture(string name) { return GetGlobalTexture(PropertyToID(name)); }
-
-        /// <summary>Gets a global texture property (null when never set).</summary>
-        public static Texture GetGlobalTexture(int nameID) { return GlobalTextures.TryGetValue(nameID, out Texture value) ? value : null; }
-
-        /// <summary>Enables a global shader keyword.</summary>
-        public static void EnableKeyword(string keyword) { GlobalKeywords.Add(keyword); }
-
-        /// <summary>Disables a global shader keyword.</summary>
-        public static void DisableKeyword(string keyword) { GlobalKeywords.Remove(keyword); }
-
-        /// <summary>Whether a global shader keyword is enabled.</summary>
-        public static bool IsKeywordEnabled(string keyword) { return GlobalKeywords.Contains(keyword); }
 
         private static IEnumerable<string> ReadPropertyNames(string source, int searchFrom)
         {

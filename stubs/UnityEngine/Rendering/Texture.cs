@@ -27,7 +27,6 @@ namespace UnityEngine
     /// <summary>Texture filtering.</summary>
     public enum FilterMode
     {
-        Point = 0,
         Bilinear = 1
     }
 }

@@ -69,17 +69,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Gets every pixel of the top mip level.</summary>
-        public Color[] GetPixels()
-        {
-            var colors = new Color[width * height];
-            for (int i = 0; i < colors.Length; i++)
-            {
-                colors[i] = ReadPixel(i);
-            }
-            return colors;
-        }
-
         /// <summary>Gets one pixel; coordinates outside the texture follow wrapMode.</summary>
         public Color GetPixel(int x, int y)
         {

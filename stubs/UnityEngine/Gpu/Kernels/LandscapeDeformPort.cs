@@ -22,11 +22,9 @@ namespace UnityEngine
         }
 #pragma warning restore CS0649
 
-        private const int TypeFlatten = 0;
         private const int TypeCarve = 1;
         private const int TypeFill = 2;
 
-        private const int ShapeBox = 0;
         private const int ShapeRoundedBox = 1;
         private const int ShapeCapsule = 2;
 
