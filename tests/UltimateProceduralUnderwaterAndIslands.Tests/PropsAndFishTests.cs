@@ -106,18 +106,7 @@ public class PropsTests : WorldTest
     public void NothingIsPlacedBeforeTheLandscapeExists()
     {
         PropsModule props = CreateProps(out _);
-        var warnings = new List<string>();
-        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Warning) warnings.Add(condition); };
-        Application.logMessageReceived += log;
-        try
-        {
-            props.GenerateProps();
-        }
-        finally
-        {
-            Application.logMessageReceived -= log;
-        }
-        Assert.Contains(warnings, w => w.Contains("generate the landscape first"));
+        Assert.Contains(Logged(LogType.Warning, props.GenerateProps), w => w.Contains("generate the landscape first"));
         Assert.Equal(0, props.PropCount);
     }
 }
@@ -183,20 +172,13 @@ public class FishTests : WorldTest
     [Fact]
     public void NoFishWithoutALandscapeOrWater()
     {
-        var warnings = new List<string>();
-        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Warning) warnings.Add(condition); };
-        Application.logMessageReceived += log;
-        try
+        List<string> warnings = Logged(LogType.Warning, () =>
         {
             FishModule dry = CreateFish(out ProceduralWorldGenerator landscape, withWater: false);
             dry.GenerateFish();
             StartPlaying();
             dry.GenerateFish();
-        }
-        finally
-        {
-            Application.logMessageReceived -= log;
-        }
+        });
         Assert.Contains(warnings, w => w.Contains("generate the landscape first"));
         Assert.Contains(warnings, w => w.Contains("no Water Module"));
         Assert.Equal(0, Object.FindFirstObjectByType<FishModule>().FishCount);

@@ -130,10 +130,7 @@ public class SeaweedTests : WorldTest
     [Fact]
     public void WithoutTheComputeShaderOrAShaderNothingIsDrawn()
     {
-        var warnings = new List<string>();
-        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Warning) warnings.Add(condition); };
-        Application.logMessageReceived += log;
-        try
+        List<string> warnings = Logged(LogType.Warning, () =>
         {
             AlgaeModule algae = CreateSeaweed(out ProceduralWorldGenerator landscape);
             SetField(algae, "scatterCompute", null);
@@ -146,11 +143,7 @@ public class SeaweedTests : WorldTest
             algae.RebuildGrass();
             EngineHost.Step();
             Assert.Empty(Drawn());
-        }
-        finally
-        {
-            Application.logMessageReceived -= log;
-        }
+        });
         Assert.Contains(warnings, w => w.Contains("GrassScatter compute shader"));
         Assert.Contains(warnings, w => w.Contains("Seaweed Material or Seaweed Shader"));
     }

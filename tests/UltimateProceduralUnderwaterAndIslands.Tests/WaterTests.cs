@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -82,21 +83,18 @@ public class WaterTests : WorldTest
         WaterModule water = CreateWater(out _);
         water.generateOnPlay = false;
         string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Water.shader");
-        string errors = "";
-        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Error) errors += condition; };
-        Application.logMessageReceived += log;
         File.Move(file, file + ".hidden");
+        List<string> errors;
         try
         {
-            water.GenerateWater();
+            errors = Logged(LogType.Error, water.GenerateWater);
         }
         finally
         {
             File.Move(file + ".hidden", file);
-            Application.logMessageReceived -= log;
         }
 
-        Assert.Contains("Could not find shader", errors);
+        Assert.Contains(errors, e => e.Contains("Could not find shader"));
         Assert.False(water.HasGeneratedWater);
         Assert.Null(WaterObject(water));
     }

@@ -96,6 +96,23 @@ public abstract class WorldTest : IDisposable
         return root;
     }
 
+    /// <summary>The messages of the given type logged while the action runs.</summary>
+    protected static List<string> Logged(LogType type, Action action)
+    {
+        var messages = new List<string>();
+        Application.LogCallback log = (condition, stackTrace, logType) => { if (logType == type) messages.Add(condition); };
+        Application.logMessageReceived += log;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+        return messages;
+    }
+
     protected static void StartPlaying()
     {
         EngineHost.EnterPlayMode();
