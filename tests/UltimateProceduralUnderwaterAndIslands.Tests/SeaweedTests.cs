@@ -95,10 +95,14 @@ public class SeaweedTests : WorldTest
         Assert.All(Drawn(), draw => Assert.Equal(90, draw.count));
     }
 
-    [Fact]
-    public void DigsAndBakedCavesClearTheSeaweedInsideThem()
+    // With 16 chunks a frame the first build ends before its first yield.
+    [Theory]
+    [InlineData(2)]
+    [InlineData(16)]
+    public void DigsAndBakedCavesClearTheSeaweedInsideThem(int chunksPerFrame)
     {
         AlgaeModule algae = CreateSeaweed(out ProceduralWorldGenerator landscape);
+        SetField(algae, "rebuildChunksPerFrame", chunksPerFrame);
         SetField(algae, "usePatchMask", false);
         SetField(algae, "useClumps", false);
         StartPlaying();

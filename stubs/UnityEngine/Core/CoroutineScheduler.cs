@@ -19,7 +19,8 @@ namespace UnityEngine
             var coroutine = new Coroutine(owner, routine);
             s_running.Add(coroutine);
             Advance(coroutine);
-            return coroutine;
+            // As in Unity, a routine that ended before its first yield gives no coroutine.
+            return coroutine.Finished ? null : coroutine;
         }
 
         internal static void Stop(Coroutine coroutine)

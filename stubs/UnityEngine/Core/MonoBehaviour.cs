@@ -14,9 +14,10 @@ namespace UnityEngine
         MessageSet _messages;
 
         /// <summary>
-        /// Starts a coroutine: it runs at once up to its first yield. "yield return null" resumes it
-        /// in the next frame after Update; yielding an IEnumerator runs that as a nested coroutine
-        /// and resumes this one when it ends; yielding a Coroutine waits for that one to end.
+        /// Starts a coroutine: it runs at once up to its first yield, and null is returned if it ends
+        /// before one. "yield return null" resumes it in the next frame after Update; yielding an
+        /// IEnumerator runs that as a nested coroutine and resumes this one when it ends; yielding
+        /// a Coroutine waits for that one to end.
         /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
