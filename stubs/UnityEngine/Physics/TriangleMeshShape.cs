@@ -308,84 +308,16 @@ namespace UnityEngine
             distance = 0f;
             triangle = -1;
             normal = default(FastVector3);
-            FastVector3 inverse = Inverse(direction);
-            if (!SlabTest(nodeMin[0], nodeMax[0], origin, inverse, maxDistance, out float rootEntry))
-            {
-                return false;
-            }
-
-            Span<int> stackNodes = stackalloc int[MaxDepth + 8];
-            Span<float> stackEntries = stackalloc float[MaxDepth + 8];
-            int stackSize = 0;
-            stackNodes[stackSize] = 0;
-            stackEntries[stackSize++] = rootEntry;
-            float best = maxDistance;
-            int bestTriangle = -1;
-            while (stackSize > 0)
-            {
-                stackSize--;
-                if (stackEntries[stackSize] > best)
-                {
-                    continue;
-                }
-
-                int node = stackNodes[stackSize];
-                int count = nodeCount[node];
-                if (count > 0)
-                {
-                    int first = nodeFirst[node];
-                    for (int k = first; k < first + count; k++)
-                    {
-                        FastVector3 edge1 = firstEdges[k];
-                        FastVector3 edge2 = secondEdges[k];
-                        FastVector3 p = FastVector3.Cross(direction, edge2);
-                        float determinant = FastVector3.Dot(edge1, p);
-                        if (!(determinant > 0f))
-                        {
-                            // Seen from behind, or edge on.
-                            continue;
-                        }
-
-                        FastVector3 s = origin - corners[k];
-                        float u = FastVector3.Dot(s, p);
-                        float slack = determinant * EdgeTolerance;
-                        if (u < -slack || u > determinant + slack)
-                        {
-                            continue;
-                        }
-
-                        FastVector3 q = FastVector3.Cross(s, edge1);
-                        float v = FastVector3.Dot(direction, q);
-                        if (v < -slack || u + v > determinant + slack)
-                        {
-                            continue;
-                        }
-
-                        float t = FastVector3.Dot(edge2, q) / determinant;
-                        if (t >= 0f && t <= best)
-                        {
-                            best = t;
-                            bestTriangle = k;
-                        }
-                    }
-
-                    continue;
-                }
-
-                int left = nodeFirst[node];
-                bool hitLeft = SlabTest(nodeMin[left], nodeMax[left], origin, inverse, best, out float leftEntry);
-                bool hitRight = SlabTest(nodeMin[left + 1], nodeMax[left + 1], origin, inverse, best, out float rightEntry);
-                PushChildren(stackNodes, stackEntries, ref stackSize, left, hitLeft, leftEntry, hitRight, rightEntry);
-            }
-
-            if (bestTriangle < 0)
+            var test = new RayTest { Origin = origin, Direction = direction };
+            int nearest = Walk(ref test, origin, direction, default(FastVector3), maxDistance, out float best);
+            if (nearest < 0)
             {
                 return false;
             }
 
             distance = best;
-            triangle = sourceTriangles[bestTriangle];
-            normal = FastVector3.Cross(firstEdges[bestTriangle], secondEdges[bestTriangle]);
+            triangle = sourceTriangles[nearest];
+            normal = FastVector3.Cross(firstEdges[nearest], secondEdges[nearest]);
             return true;
         }
 
@@ -403,15 +335,134 @@ namespace UnityEngine
             point = default(FastVector3);
             normal = default(FastVector3);
             triangle = -1;
-            FastVector3 inverse = Inverse(localDirection);
             if (Solid && StartsInside(localOrigin))
             {
                 return false;
             }
 
-            if (!SlabTest(nodeMin[0] - localReach, nodeMax[0] + localReach, localOrigin, inverse, maxDistance, out float rootEntry))
+            var test = new SweepTest
+            {
+                LocalToWorld = localToWorld, WorldToLocal = worldToLocal,
+                Origin = worldOrigin, Direction = worldDirection, Radius = radius,
+            };
+            int nearest = Walk(ref test, localOrigin, localDirection, localReach, maxDistance, out float best);
+            if (nearest < 0)
             {
                 return false;
+            }
+
+            distance = best;
+            point = test.Point;
+            normal = test.Normal;
+            triangle = sourceTriangles[nearest];
+            return true;
+        }
+
+        /// <summary>The test of one triangle (by its leaf-order index) in a walk of the hierarchy.</summary>
+        interface ITriangleTest
+        {
+            /// <summary>
+            /// SweepMath.Contact when the triangle is hit no farther than best (best then becomes that
+            /// distance), NoContact, or StartsOverlapping, which ends the walk with no hit.
+            /// </summary>
+            int Test(TriangleMeshShape shape, int k, ref float best);
+        }
+
+        struct RayTest : ITriangleTest
+        {
+            public FastVector3 Origin;
+            public FastVector3 Direction;
+
+            public int Test(TriangleMeshShape shape, int k, ref float best)
+            {
+                FastVector3 edge1 = shape.firstEdges[k];
+                FastVector3 edge2 = shape.secondEdges[k];
+                FastVector3 p = FastVector3.Cross(Direction, edge2);
+                float determinant = FastVector3.Dot(edge1, p);
+                if (!(determinant > 0f))
+                {
+                    // Seen from behind, or edge on.
+                    return SweepMath.NoContact;
+                }
+
+                FastVector3 s = Origin - shape.corners[k];
+                float u = FastVector3.Dot(s, p);
+                float slack = determinant * EdgeTolerance;
+                if (u < -slack || u > determinant + slack)
+                {
+                    return SweepMath.NoContact;
+                }
+
+                FastVector3 q = FastVector3.Cross(s, edge1);
+                float v = FastVector3.Dot(Direction, q);
+                if (v < -slack || u + v > determinant + slack)
+                {
+                    return SweepMath.NoContact;
+                }
+
+                float t = FastVector3.Dot(edge2, q) / determinant;
+                if (t >= 0f && t <= best)
+                {
+                    best = t;
+                    return SweepMath.Contact;
+                }
+
+                return SweepMath.NoContact;
+            }
+        }
+
+        // A sphere swept along a world ray against the triangle carried to world space; keeps the
+        // contact point and normal of the nearest hit.
+        struct SweepTest : ITriangleTest
+        {
+            public PhysicsAffine LocalToWorld;
+            public PhysicsAffine WorldToLocal;
+            public FastVector3 Origin;
+            public FastVector3 Direction;
+            public float Radius;
+            public FastVector3 Point;
+            public FastVector3 Normal;
+
+            public int Test(TriangleMeshShape shape, int k, ref float best)
+            {
+                FastVector3 a = shape.corners[k];
+                FastVector3 worldA = LocalToWorld.Point(a);
+                FastVector3 worldB = LocalToWorld.Point(a + shape.firstEdges[k]);
+                FastVector3 worldC = LocalToWorld.Point(a + shape.secondEdges[k]);
+                FastVector3 front = WorldToLocal.TransposedVector(FastVector3.Cross(shape.firstEdges[k], shape.secondEdges[k]));
+                float length = front.Length();
+                if (!(length > 0f))
+                {
+                    return SweepMath.NoContact;
+                }
+
+                int result = SweepMath.SweepSphereTriangle(Origin, Direction, Radius, worldA, worldB, worldC,
+                    front / length, best, out float t, out FastVector3 contact, out FastVector3 contactNormal);
+                if (result == SweepMath.Contact)
+                {
+                    best = t;
+                    Point = contact;
+                    Normal = contactNormal;
+                }
+
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// Walks the hierarchy along a local ray, nearest child first, with every node's bounds grown
+        /// by <paramref name="reach"/>, and tests each triangle of the leaves the ray reaches before
+        /// the best hit so far. Answers the leaf-order index of the nearest hit (-1 for none) and its
+        /// distance.
+        /// </summary>
+        int Walk<TTest>(ref TTest test, FastVector3 origin, FastVector3 direction, FastVector3 reach, float maxDistance, out float best)
+            where TTest : struct, ITriangleTest
+        {
+            best = maxDistance;
+            FastVector3 inverse = Inverse(direction);
+            if (!SlabTest(nodeMin[0] - reach, nodeMax[0] + reach, origin, inverse, maxDistance, out float rootEntry))
+            {
+                return -1;
             }
 
             Span<int> stackNodes = stackalloc int[MaxDepth + 8];
@@ -419,7 +470,6 @@ namespace UnityEngine
             int stackSize = 0;
             stackNodes[stackSize] = 0;
             stackEntries[stackSize++] = rootEntry;
-            float best = maxDistance;
             int bestTriangle = -1;
             while (stackSize > 0)
             {
@@ -436,33 +486,16 @@ namespace UnityEngine
                     int first = nodeFirst[node];
                     for (int k = first; k < first + count; k++)
                     {
-                        FastVector3 a = corners[k];
-                        FastVector3 worldA = localToWorld.Point(a);
-                        FastVector3 worldB = localToWorld.Point(a + firstEdges[k]);
-                        FastVector3 worldC = localToWorld.Point(a + secondEdges[k]);
-                        FastVector3 front = worldToLocal.TransposedVector(FastVector3.Cross(firstEdges[k], secondEdges[k]));
-                        float length = front.Length();
-                        if (!(length > 0f))
-                        {
-                            continue;
-                        }
-
-                        int result = SweepMath.SweepSphereTriangle(worldOrigin, worldDirection, radius, worldA, worldB, worldC,
-                            front / length, best, out float t, out FastVector3 contact, out FastVector3 contactNormal);
+                        int result = test.Test(this, k, ref best);
                         if (result == SweepMath.StartsOverlapping)
                         {
                             // A sweep does not report a shape that the sphere overlaps at the start.
-                            point = default(FastVector3);
-                            normal = default(FastVector3);
-                            return false;
+                            return -1;
                         }
 
                         if (result == SweepMath.Contact)
                         {
-                            best = t;
                             bestTriangle = k;
-                            point = contact;
-                            normal = contactNormal;
                         }
                     }
 
@@ -470,19 +503,12 @@ namespace UnityEngine
                 }
 
                 int left = nodeFirst[node];
-                bool hitLeft = SlabTest(nodeMin[left] - localReach, nodeMax[left] + localReach, localOrigin, inverse, best, out float leftEntry);
-                bool hitRight = SlabTest(nodeMin[left + 1] - localReach, nodeMax[left + 1] + localReach, localOrigin, inverse, best, out float rightEntry);
+                bool hitLeft = SlabTest(nodeMin[left] - reach, nodeMax[left] + reach, origin, inverse, best, out float leftEntry);
+                bool hitRight = SlabTest(nodeMin[left + 1] - reach, nodeMax[left + 1] + reach, origin, inverse, best, out float rightEntry);
                 PushChildren(stackNodes, stackEntries, ref stackSize, left, hitLeft, leftEntry, hitRight, rightEntry);
             }
 
-            if (bestTriangle < 0)
-            {
-                return false;
-            }
-
-            distance = best;
-            triangle = sourceTriangles[bestTriangle];
-            return true;
+            return bestTriangle;
         }
 
         /// <summary>For solid shapes (boxes, which fill their local bounds): the sphere starts inside.</summary>
