@@ -573,6 +573,7 @@ namespace UltimateProceduralUnderwaterAndIslands
                 }
             }
 
+            int bakedCount = _chunkScratch.Count;
             for (int i = 0; i < _ops.Count; i++)
             {
                 // Live ops are tested one by one against the padded bounds. They follow the baked
@@ -580,11 +581,12 @@ namespace UltimateProceduralUnderwaterAndIslands
                 if (DensityBoundsOf(_ops[i]).Intersects(chunkDensityBounds))
                 {
                     _chunkScratch.Add(_ops[i]);
-                    // A full rebuild carves live ops too (e.g. just loaded ones), so the chunk is
-                    // tracked for ClearOperations to reopen.
-                    _everAffected.Add(generator.GetChunkCoordFromDensityCentre(centre));
                 }
             }
+
+            // A full rebuild carves live ops too (e.g. just loaded ones), so the chunk is tracked
+            // for ClearOperations to reopen.
+            if (_chunkScratch.Count > bakedCount) _everAffected.Add(generator.GetChunkCoordFromDensityCentre(centre));
 
             if (_chunkScratch.Count == 0)
             {
