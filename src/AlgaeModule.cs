@@ -244,6 +244,17 @@ namespace UltimateProceduralUnderwaterAndIslands
 
         private void LateUpdate()
         {
+            // A WebGL dig update that the throttle deferred is applied once the throttle allows
+            // it, since no further MeshReady may come to retry it.
+            if (_pendingDigActive && _rebuildRoutine == null && WebGlLandscapeSupport.IsWebGlPlayer
+                && !ShouldDeferWebGlDigGrassUpdate())
+            {
+                RebuildGrassInBounds(_pendingDigBounds);
+                var def = ResolveDeformer();
+                if (def == null || !def.HasPendingMeshRebuilds)
+                    _pendingDigActive = false;
+            }
+
             DrawAll();
         }
 
@@ -970,6 +981,8 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             if (grassMaterial != null)
             {
+                // A runtime material made earlier from the shader is this module's to destroy.
+                if (_ownsMaterial && _mat != null) SafeDestroy(_mat);
                 _mat = grassMaterial;
                 _ownsMaterial = false;
             }

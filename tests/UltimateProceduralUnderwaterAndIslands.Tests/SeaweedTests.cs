@@ -132,6 +132,28 @@ public class SeaweedTests : WorldTest
     }
 
     [Fact]
+    public void OnTheWebPlayerADigWhoseUpdateTheThrottleDeferredIsClearedSoonAfter()
+    {
+        AlgaeModule algae = CreateSeaweed(out ProceduralWorldGenerator landscape);
+        SetField(algae, "usePatchMask", false);
+        SetField(algae, "useClumps", false);
+        EngineHost.Platform = RuntimePlatform.WebGLPlayer;
+        StartPlaying();
+        EngineHost.Step(150);
+        var first = new Vector3(0f, SurfaceY(0f, 0f), 0f);
+        var second = new Vector3(-12f, SurfaceY(-12f, 12f), 12f);
+        AssertClear(AllRoots(), second, 2f, clear: false);
+
+        landscape.Dig(first, 2f);
+        EngineHost.Step(10);
+        AssertClear(AllRoots(), first, 2f, clear: true);
+        // Within 0.45 s of the first update, and no terrain rebuild follows it.
+        landscape.Dig(second, 2f);
+        EngineHost.Step(40);
+        AssertClear(AllRoots(), second, 2f, clear: true);
+    }
+
+    [Fact]
     public void WithoutTheComputeShaderOrAShaderNothingIsDrawn()
     {
         List<string> warnings = Logged(LogType.Warning, () =>
