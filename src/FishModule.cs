@@ -331,11 +331,12 @@ namespace UltimateProceduralUnderwaterAndIslands
             }
 
             // Walks children from last to first so removing one never shifts the index of a child
-            // still to visit. Object.Destroy is deferred to frame end, so childCount and FishCount
-            // still include them until then.
+            // still to visit. In play mode Object.Destroy is deferred to frame end, so childCount
+            // and FishCount still include them until then; edit mode refuses it and destroys at once.
             for (var i = root.childCount - 1; i >= 0; i--)
             {
-                Object.Destroy(root.GetChild(i).gameObject);
+                if (Application.isPlaying) Object.Destroy(root.GetChild(i).gameObject);
+                else Object.DestroyImmediate(root.GetChild(i).gameObject);
             }
         }
 

@@ -200,7 +200,11 @@ namespace UltimateProceduralUnderwaterAndIslands {
 
         private void ClearPropsUnder(Transform root) {
             if (root == null) return;
-            for (int i = root.childCount - 1; i >= 0; i--) Destroy(root.GetChild(i).gameObject);
+            // Destroy is refused outside play mode, so editor generation destroys at once.
+            for (int i = root.childCount - 1; i >= 0; i--) {
+                if (Application.isPlaying) Destroy(root.GetChild(i).gameObject);
+                else DestroyImmediate(root.GetChild(i).gameObject);
+            }
         }
 
         private void InstantiateProp(GameObject prefab, Vector3 position, Quaternion rotation, float scale, Transform parent, PropGroup group) {

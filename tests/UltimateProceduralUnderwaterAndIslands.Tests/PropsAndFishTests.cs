@@ -103,6 +103,18 @@ public class PropsTests : WorldTest
     }
 
     [Fact]
+    public void GeneratingAgainInEditModeReplacesTheProps()
+    {
+        PropsModule props = CreateProps(out _);
+        props.Landscape.GenerateLandscape();
+        props.GenerateProps();
+        int count = props.PropCount;
+        Assert.True(count > 0);
+        props.GenerateProps();
+        Assert.Equal(count, props.PropCount);
+    }
+
+    [Fact]
     public void NothingIsPlacedBeforeTheLandscapeExists()
     {
         PropsModule props = CreateProps(out _);
@@ -167,6 +179,17 @@ public class FishTests : WorldTest
         fish.ClearFish();
         EngineHost.Step();
         Assert.Equal(0, fish.FishCount);
+    }
+
+    [Fact]
+    public void GeneratingAgainInEditModeReplacesTheFish()
+    {
+        FishModule fish = CreateFish(out ProceduralWorldGenerator landscape);
+        landscape.GenerateLandscape();
+        landscape.Water.GenerateWater();
+        fish.GenerateFish();
+        fish.GenerateFish();
+        Assert.Equal(20, fish.FishCount);
     }
 
     [Fact]
