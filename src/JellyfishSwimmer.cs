@@ -73,6 +73,8 @@ namespace UltimateProceduralUnderwaterAndIslands
         {
             _home = transform.position;
             _baseRotation = transform.rotation;
+            // The first drift lasts a full interval before the first roll for an ascent.
+            _phaseTimer = retargetInterval * Random.Range(0.8f, 1.4f);
             PickDriftDirection();
             _bobPhase = Random.Range(0f, Mathf.PI * 2f);
             _swayPhase = Random.Range(0f, Mathf.PI * 2f);
@@ -101,13 +103,17 @@ namespace UltimateProceduralUnderwaterAndIslands
                 case Phase.Drift:
                     UpdateDrift(ref pos);
                     // Ascent is only tried once the drift phase timer has run out and a surface
-                    // and floor can be found below this point; otherwise the roll is repeated
-                    // every frame until one succeeds.
+                    // and floor can be found below this point; otherwise the drift timer starts
+                    // over, so the chance is rolled once per interval.
                     if (_phaseTimer <= 0f && Random.value < ascendChancePerRetarget
                         && CreatureLocomotionUtility.TryGetSwimBounds(
                             pos, terrainMask, raycastTopMargin, out _, out _))
                     {
                         EnterAscend();
+                    }
+                    else if (_phaseTimer <= 0f)
+                    {
+                        _phaseTimer = retargetInterval * Random.Range(0.8f, 1.4f);
                     }
 
                     break;
@@ -155,14 +161,17 @@ namespace UltimateProceduralUnderwaterAndIslands
                 return;
             }
 
-            float targetY = surfaceY - hangDepthBelowSurface;
+            // The hang height is never above the surface clearance that ClampDepth keeps, so the
+            // ascent can always reach it.
+            float targetY = surfaceY - Mathf.Max(hangDepthBelowSurface, surfaceClearance);
             pos += _driftDir * (driftSpeed * 0.35f * Time.deltaTime);
             pos.y = Mathf.MoveTowards(pos.y, targetY, ascendSpeed * Time.deltaTime);
 
-            // The 0.05 m tolerance lets MoveTowards finish the last step; EnterHang then snaps
+            // The 0.05 m tolerance lets MoveTowards finish the last step; the position then snaps
             // exactly onto the hang height.
             if (Mathf.Abs(pos.y - targetY) < 0.05f)
             {
+                pos.y = targetY;
                 EnterHang(surfaceY);
                 return;
             }

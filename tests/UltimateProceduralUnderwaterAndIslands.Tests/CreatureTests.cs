@@ -109,6 +109,22 @@ public class CreatureTests : WorldTest
     }
 
     [Fact]
+    public void JellyfishRollForAnAscentOncePerRetargetNotEveryFrame()
+    {
+        CreateSea();
+        JellyfishSwimmer jelly = Spawn<JellyfishSwimmer>(new Vector3(0f, 13f, 0f));
+        jelly.ascendChancePerRetarget = 0.01f;
+        jelly.retargetInterval = 1f;
+        float highest = float.MinValue;
+        for (int frame = 0; frame < 600; frame++)
+        {
+            EngineHost.Step();
+            highest = Math.Max(highest, jelly.transform.position.y);
+        }
+        Assert.True(highest < 14.5f);
+    }
+
+    [Fact]
     public void CrabsWalkOnTheGroundNearHome()
     {
         CreateSea();
