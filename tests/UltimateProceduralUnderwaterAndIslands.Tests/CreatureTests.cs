@@ -92,36 +92,26 @@ public class CreatureTests : WorldTest
     }
 
     [Fact]
-    public void JellyfishRiseAndHangUnderTheSurface()
+    public void JellyfishRiseAndHangUnderTheSurfaceOnTheirChancePerRetarget()
     {
         CreateSea();
         JellyfishSwimmer jelly = Spawn<JellyfishSwimmer>(new Vector3(0f, 13f, 0f));
         jelly.ascendChancePerRetarget = 1f;
         jelly.retargetInterval = 0.5f;
-        float highest = float.MinValue;
+        // A 1% chance is rolled once per retarget interval, not every frame.
+        JellyfishSwimmer rare = Spawn<JellyfishSwimmer>(new Vector3(-10f, 14f, -10f));
+        rare.ascendChancePerRetarget = 0.01f;
+        rare.retargetInterval = 1f;
+        float highest = float.MinValue, rareHighest = float.MinValue;
         for (int frame = 0; frame < 1200; frame++)
         {
             EngineHost.Step();
             highest = Math.Max(highest, jelly.transform.position.y);
+            rareHighest = Math.Max(rareHighest, rare.transform.position.y);
             Assert.True(jelly.transform.position.y <= 20f - jelly.surfaceClearance + 0.01f);
         }
         Assert.True(highest > 19.5f);
-    }
-
-    [Fact]
-    public void JellyfishRollForAnAscentOncePerRetargetNotEveryFrame()
-    {
-        CreateSea();
-        JellyfishSwimmer jelly = Spawn<JellyfishSwimmer>(new Vector3(0f, 13f, 0f));
-        jelly.ascendChancePerRetarget = 0.01f;
-        jelly.retargetInterval = 1f;
-        float highest = float.MinValue;
-        for (int frame = 0; frame < 600; frame++)
-        {
-            EngineHost.Step();
-            highest = Math.Max(highest, jelly.transform.position.y);
-        }
-        Assert.True(highest < 14.5f);
+        Assert.True(rareHighest < 15.5f);
     }
 
     [Fact]
