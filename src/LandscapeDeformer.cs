@@ -573,7 +573,6 @@ namespace UltimateProceduralUnderwaterAndIslands
                 }
             }
 
-            int bakedCount = _chunkScratch.Count;
             for (int i = 0; i < _ops.Count; i++)
             {
                 // Live ops are tested one by one against the padded bounds. They follow the baked
@@ -584,9 +583,10 @@ namespace UltimateProceduralUnderwaterAndIslands
                 }
             }
 
-            // A full rebuild carves live ops too (e.g. just loaded ones), so the chunk is tracked
-            // for ClearOperations to reopen.
-            if (_chunkScratch.Count > bakedCount) _everAffected.Add(generator.GetChunkCoordFromDensityCentre(centre));
+            // Every rebuild of a chunk that ops carve tracks it again (a full rebuild carves live
+            // ops too, e.g. just loaded ones, and a clear starts tracking over), so ClearOperations
+            // and SetBakedOperations can reopen it.
+            if (_chunkScratch.Count > 0) _everAffected.Add(generator.GetChunkCoordFromDensityCentre(centre));
 
             if (_chunkScratch.Count == 0)
             {

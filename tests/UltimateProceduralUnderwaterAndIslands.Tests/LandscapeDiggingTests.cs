@@ -78,7 +78,8 @@ public class LandscapeDiggingTests : WorldTest
     {
         ProceduralWorldGenerator landscape = CreateLandscape();
         StartPlaying();
-        float before = SurfaceY(0f, 0f);
+        float before = SurfaceY(0f, 0f), bakedBefore = SurfaceY(14f, 14f);
+        landscape.Deformer.SetBakedOperations(new[] { LandscapeDeformOperation.Carve(new Vector3(14f, bakedBefore, 14f), 3f) });
         landscape.Dig(new Vector3(0f, before, 0f), 3f);
         EngineHost.Step(4);
 
@@ -86,6 +87,12 @@ public class LandscapeDiggingTests : WorldTest
         EngineHost.Step(4);
         Assert.Equal(0, landscape.Deformer.OperationCount);
         Assert.Equal(before, SurfaceY(0f, 0f), 3);
+        Assert.True(SurfaceY(14f, 14f) < bakedBefore - 1.5f);
+
+        // A new baked set still reopens what the old one carved.
+        landscape.Deformer.SetBakedOperations(new LandscapeDeformOperation[0]);
+        EngineHost.Step(4);
+        Assert.Equal(bakedBefore, SurfaceY(14f, 14f), 3);
     }
 
     [Fact]
