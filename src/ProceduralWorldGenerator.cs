@@ -55,7 +55,7 @@ namespace UltimateProceduralUnderwaterAndIslands
         [SerializeField] bool saveLandscapeDestruction = true;
 
         [Tooltip("Name of the save file (standalone builds). Leave empty to build one automatically from the scene and object name. Set a fixed value if you want several objects to share one save.")]
-        [SerializeField] string saveId = "saved_ls";
+        [SerializeField] string saveId = "";
 
         [Tooltip("How long to wait after the last dig before auto-saving, in seconds.\n" +
                  "Higher = fewer disk writes, but more recent digging could be lost on a crash.\n" +
@@ -382,10 +382,12 @@ namespace UltimateProceduralUnderwaterAndIslands
             return true;
         }
 
-        /// <summary>Forgets all digging, in memory and on disk.</summary>
+        /// <summary>Forgets all digging, in memory, on disk and in the saved-digging asset.</summary>
         public void ClearDestruction()
         {
             Deformer.ClearOperations();
+            // Emptied too, or Start's fallback would restore the holes from it once the file is gone.
+            if (savedDigging != null) savedDigging.Clear();
             // Memory is cleared before the file is deleted; the cleared list is never written, so
             // an old file cannot come back through a pending save.
             LandscapeDestructionStore.Delete(SaveId);

@@ -66,10 +66,10 @@ public class LandscapeGenerationTests : WorldTest
         StartPlaying();
         float pristine = SurfaceY(0f, 0f);
         int chunkCount = original.MeshGenerator.ActiveChunks.Count;
-        LandscapeDestructionStore.Save(original.SaveId, new[] { LandscapeDeformOperation.Carve(new Vector3(0f, pristine, 0f), 3f) });
 
         // The copy carries the baked chunks; the original is gone by the end of the next frame.
         ProceduralWorldGenerator copy = Object.Instantiate(original);
+        LandscapeDestructionStore.Save(copy.SaveId, new[] { LandscapeDeformOperation.Carve(new Vector3(0f, pristine, 0f), 3f) });
         Object.Destroy(original.gameObject);
         int generated = 0;
         copy.Generated += () => generated++;

@@ -20,11 +20,18 @@ public class LandscapePersistenceTests : WorldTest
         float dug = SurfaceY(0f, 0f);
         EngineHost.Quit();
 
-        EngineHost.NewScene();
+        EngineHost.NewScene("TestScene");
         CreateLandscape();
         StartPlaying();
         EngineHost.Step(2);
         Assert.Equal(dug, SurfaceY(0f, 0f), 3);
+        EngineHost.Quit();
+
+        // Left with the default save id, another scene's world keeps its own save.
+        EngineHost.NewScene("OtherScene");
+        CreateLandscape();
+        StartPlaying();
+        Assert.Equal(pristine, SurfaceY(0f, 0f), 3);
     }
 
     [Fact]
@@ -40,7 +47,7 @@ public class LandscapePersistenceTests : WorldTest
         landscape.enabled = true;
         landscape.Dig(Spot + Vector3.right);
         EngineHost.Quit();
-        Assert.True(LandscapeDestructionStore.TryLoad("saved_ls", out var quitSave));
+        Assert.True(LandscapeDestructionStore.TryLoad(landscape.SaveId, out var quitSave));
         Assert.Equal(2, quitSave.Count);
     }
 
@@ -56,13 +63,22 @@ public class LandscapePersistenceTests : WorldTest
         Assert.Equal(2, landscape.Deformer.OperationCount);
         EngineHost.Quit();
 
-        EngineHost.NewScene();
-        LandscapeDestructionStore.Save("saved_ls", new[] { LandscapeDeformOperation.Fill(Spot, 1f) });
+        EngineHost.NewScene("TestScene");
         landscape = CreateLandscape();
+        LandscapeDestructionStore.Save(landscape.SaveId, new[] { LandscapeDeformOperation.Fill(Spot, 1f) });
         landscape.SavedDigging = asset;
         StartPlaying();
         Assert.Equal(1, landscape.Deformer.OperationCount);
         Assert.Equal(LandscapeDeformType.Fill, landscape.Deformer.Operations[0].Type);
+
+        // Cleared digging does not come back from the asset either.
+        landscape.ClearDestruction();
+        EngineHost.Quit();
+        EngineHost.NewScene("TestScene");
+        landscape = CreateLandscape();
+        landscape.SavedDigging = asset;
+        StartPlaying();
+        Assert.Equal(0, landscape.Deformer.OperationCount);
     }
 
     [Fact]
