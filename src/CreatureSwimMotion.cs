@@ -184,6 +184,14 @@ namespace UltimateProceduralUnderwaterAndIslands
             float bank = Mathf.Clamp(-localVelocity.x * _params.turnBankFactor, -12f, 12f);
             pitch += Mathf.Clamp(localVelocity.y * _params.turnBankFactor * 0.25f, -5f, 5f);
 
+            // Without a child the wobble goes on this transform, which the creature's scripts move,
+            // so the base is the pose they left, less last frame's wobble.
+            if (visualRoot == transform)
+            {
+                _baseLocalPos = visualRoot.localPosition - _smoothOffset;
+                _baseLocalRot = visualRoot.localRotation * Quaternion.Inverse(Quaternion.Euler(_smoothPitch, _smoothYaw, _smoothRoll + _smoothBank));
+            }
+
             float smoothTime = 1f / Mathf.Max(motionSmoothing, 0.5f);
             _smoothPitch = Mathf.SmoothDamp(_smoothPitch, pitch, ref _smoothPitchVel, smoothTime, Mathf.Infinity, dt);
             _smoothRoll = Mathf.SmoothDamp(_smoothRoll, roll, ref _smoothRollVel, smoothTime, Mathf.Infinity, dt);

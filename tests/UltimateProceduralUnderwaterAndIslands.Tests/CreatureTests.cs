@@ -54,6 +54,13 @@ public class CreatureTests : WorldTest
         Assert.True(HorizontalDistance(fish.transform.position, home) > 1f);
         // The swim motion wobbles the visual child.
         Assert.NotEqual(restingVisual, visual.localRotation);
+
+        // Without a child the swim motion wobbles the creature itself, which still swims away.
+        var bare = new GameObject("bare fish", typeof(FishSwimmer));
+        bare.transform.position = home;
+        EngineHost.Step(300);
+        Assert.NotNull(bare.GetComponent<CreatureSwimMotion>());
+        Assert.True(HorizontalDistance(bare.transform.position, home) > 1f);
     }
 
     [Fact]
