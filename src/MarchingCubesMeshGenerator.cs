@@ -514,10 +514,14 @@ namespace UltimateProceduralUnderwaterAndIslands
                 || coord.x >= numChunks.x || coord.y >= numChunks.y || coord.z >= numChunks.z)
                 return null;
 
-            // A registered entry whose object was destroyed compares equal to null, so a new chunk
-            // is created for that coordinate.
-            if (_chunksByCoord.TryGetValue(coord, out var existing) && existing != null)
-                return existing;
+            // A registered entry whose object was destroyed compares equal to null; it is dropped,
+            // so the new chunk created for that coordinate is registered in its place.
+            if (_chunksByCoord.TryGetValue(coord, out var existing))
+            {
+                if (existing != null) return existing;
+                _chunksByCoord.Remove(coord);
+                _chunks.Remove(existing);
+            }
 
             // Makes sure the holder exists before parenting, since a chunk may be created by an
             // edit before any full build.

@@ -96,6 +96,24 @@ public class LandscapeDiggingTests : WorldTest
     }
 
     [Fact]
+    public void AChunkDestroyedElsewhereIsMadeOnceAgainByTheNextEdits()
+    {
+        ProceduralWorldGenerator landscape = CreateLandscape();
+        StartPlaying();
+        float before = SurfaceY(0f, 0f);
+        var coord = new Vector3Int(1, 1, 1);
+        Object.Destroy(landscape.MeshGenerator.ActiveChunks.Single(c => c.Coord == coord).gameObject);
+        EngineHost.Step();
+
+        landscape.Dig(new Vector3(0f, before, 0f), 2f);
+        EngineHost.Step(4);
+        landscape.Dig(new Vector3(1f, before, 0f), 2f);
+        EngineHost.Step(4);
+        Assert.Single(landscape.GetComponentsInChildren<Chunk>(), c => c.Coord == coord);
+        Assert.Single(landscape.MeshGenerator.ActiveChunks, c => c.Coord == coord);
+    }
+
+    [Fact]
     public void WithoutADeformShaderEditsAreRefused()
     {
         ProceduralWorldGenerator landscape = CreateLandscape();
