@@ -297,6 +297,12 @@ namespace UltimateProceduralUnderwaterAndIslands
         void OnEnable()
         {
             if (!s_instances.Contains(this)) s_instances.Add(this);
+            // Water that is still there gets back the ripple texture that OnDisable released.
+            if (_hasWater && _rippleTex == null)
+            {
+                CreateRippleTexture();
+                if (waterMaterial != null) ApplyMaterialSettings(waterMaterial);
+            }
         }
 
         void OnDisable()

@@ -176,6 +176,10 @@ public class WaterTests : WorldTest
     {
         WaterModule water = CreateWater(out _);
         StartPlaying();
+        // Disabled and enabled again, the water still ripples.
+        water.enabled = false;
+        water.enabled = true;
+        EngineHost.Step();
         Assert.All(RipplePixels(water), pixel => Assert.Equal(128, pixel));
 
         water.AddRipple(new Vector3(0f, 20f, 0f), 2f, 1f);
