@@ -218,6 +218,7 @@ namespace UltimateProceduralUnderwaterAndIslands
         protected float _boundsTimer;
         protected float _avoidTimer;
         protected CreatureSwimMotion _swimMotion;
+        private bool _fleeing;
 
         protected virtual CreatureSwimMotionPreset MotionPreset => CreatureSwimMotionPreset.Fish;
 
@@ -270,7 +271,7 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             if ((Time.frameCount + _updateSlot) % stride == 0)
             {
-                TickBrain(dt);
+                TickBrain(dt, dt * stride);
             }
             else
             {
@@ -278,10 +279,12 @@ namespace UltimateProceduralUnderwaterAndIslands
             }
         }
 
-        private void TickBrain(float dt)
+        // The brain ticks every stride frames, so its timers and direction smoothing advance by
+        // brainDt, the time since its last tick; the motion still integrates one frame's dt.
+        private void TickBrain(float dt, float brainDt)
         {
-            _avoidLockTimer -= dt;
-            _wanderTimer -= dt;
+            _avoidLockTimer -= brainDt;
+            _wanderTimer -= brainDt;
 
             if (_wanderTimer <= 0f && _avoidLockTimer <= 0f)
             {
@@ -291,7 +294,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             _wanderDirection = Vector3.Slerp(
                 _wanderDirection,
                 _targetWanderDirection,
-                1f - Mathf.Exp(-directionSmoothing * dt));
+                1f - Mathf.Exp(-directionSmoothing * brainDt));
 
             var pos = transform.position;
             var fleeDir = Vector3.zero;
@@ -312,7 +315,7 @@ namespace UltimateProceduralUnderwaterAndIslands
                 }
             }
 
-            _avoidTimer -= dt;
+            _avoidTimer -= brainDt;
             if (_avoidTimer <= 0f || wanting_flee)
             {
                 _avoidTimer = avoidanceRefreshInterval;
@@ -330,6 +333,7 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             desired.Normalize();
 
+            _fleeing = wanting_flee;
             var targetSpeed = wanting_flee ? swimSpeed * fleeSpeedMultiplier : swimSpeed;
             var desiredVelocity = desired * targetSpeed;
             _velocity = Vector3.Lerp(_velocity, desiredVelocity, 1f - Mathf.Exp(-velocitySmoothing * dt));
@@ -339,7 +343,8 @@ namespace UltimateProceduralUnderwaterAndIslands
 
         private void IntegrateMotion(float dt)
         {
-            var desiredVelocity = _cachedDesired.normalized * swimSpeed;
+            // Frames between brain ticks keep the flee speed of the last tick.
+            var desiredVelocity = _cachedDesired.normalized * (_fleeing ? swimSpeed * fleeSpeedMultiplier : swimSpeed);
             _velocity = Vector3.Lerp(_velocity, desiredVelocity, 1f - Mathf.Exp(-velocitySmoothing * 0.5f * dt));
             IntegratePosition(dt);
         }

@@ -2,8 +2,8 @@
  * Holds one sculpting edit as a value. The factory methods clamp raw inputs into usable ranges:
  * Fill is built through Carve, so both share the same sphere setup, while Flatten stores an
  * oriented box and a target height. WorldBounds turns either shape, plus its blend and noise
- * reach, into an axis-aligned world box. Equality compares the vector, rotation and enum fields,
- * and compares the float settings with Mathf.Approximately tolerance.
+ * reach, into an axis-aligned world box. Equality compares the vector, rotation and enum fields
+ * exactly, and compares the float settings with Mathf.Approximately tolerance.
  */
 using UnityEngine;
 
@@ -179,9 +179,9 @@ namespace UltimateProceduralUnderwaterAndIslands
         {
             return
                 Type == other.Type &&
-                Center == other.Center &&
-                HalfExtents == other.HalfExtents &&
-                Rotation == other.Rotation &&
+                Center.Equals(other.Center) &&
+                HalfExtents.Equals(other.HalfExtents) &&
+                Rotation.Equals(other.Rotation) &&
                 Mathf.Approximately(
                     TargetPlaneY,
                     other.TargetPlaneY) &&
@@ -197,6 +197,9 @@ namespace UltimateProceduralUnderwaterAndIslands
                 Mathf.Approximately(
                     NoiseScale,
                     other.NoiseScale) &&
+                Mathf.Approximately(
+                    Smoothness,
+                    other.Smoothness) &&
                 Shape == other.Shape;
         }
 
