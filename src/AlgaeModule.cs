@@ -248,12 +248,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // it, since no further MeshReady may come to retry it.
             if (_pendingDigActive && _rebuildRoutine == null && WebGlLandscapeSupport.IsWebGlPlayer
                 && !ShouldDeferWebGlDigGrassUpdate())
-            {
-                RebuildGrassInBounds(_pendingDigBounds);
-                var def = ResolveDeformer();
-                if (def == null || !def.HasPendingMeshRebuilds)
-                    _pendingDigActive = false;
-            }
+                ApplyPendingDigBounds();
 
             DrawAll();
         }
@@ -368,12 +363,18 @@ namespace UltimateProceduralUnderwaterAndIslands
             {
                 if (ShouldDeferWebGlDigGrassUpdate())
                     return;
-                RebuildGrassInBounds(_pendingDigBounds);
-                // While chunk meshes are still being rebuilt the bounds stay pending, so the next
-                // MeshReady clears again against the newer meshes.
-                if (def == null || !def.HasPendingMeshRebuilds)
-                    _pendingDigActive = false;
+                ApplyPendingDigBounds();
             }
+        }
+
+        private void ApplyPendingDigBounds()
+        {
+            RebuildGrassInBounds(_pendingDigBounds);
+            // While chunk meshes are still being rebuilt the bounds stay pending, so the next
+            // MeshReady clears again against the newer meshes.
+            var def = ResolveDeformer();
+            if (def == null || !def.HasPendingMeshRebuilds)
+                _pendingDigActive = false;
         }
 
         /// <summary>
@@ -549,12 +550,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // Digs that arrived while the coroutine ran were deferred by OnTerrainMeshReady; they
             // are applied now against the new draws.
             if (_pendingDigActive)
-            {
-                RebuildGrassInBounds(_pendingDigBounds);
-                var def = ResolveDeformer();
-                if (def == null || !def.HasPendingMeshRebuilds)
-                    _pendingDigActive = false;
-            }
+                ApplyPendingDigBounds();
         }
 
         /// <summary>Replaces the live grass draws with the freshly built set.</summary>
