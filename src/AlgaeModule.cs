@@ -388,7 +388,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // Unscaled time keeps the throttle working while the game is paused or slowed.
             if (Time.unscaledTime >= _nextWebGlDigGrassUpdate)
             {
-                _nextWebGlDigGrassUpdate = Time.unscaledTime + 0.45f;
+                _nextWebGlDigGrassUpdate = Time.unscaledTime + WebGlLandscapeSupport.GrassDigUpdateInterval;
                 return false;
             }
 
@@ -1002,10 +1002,9 @@ namespace UltimateProceduralUnderwaterAndIslands
             _mat.enableInstancing = true;
 
             int rows = Mathf.Clamp(bladeRows, 3, 12);
-            const int instanceGroups = BushCrossQuads;
             // Must match BuildSeaweedBladeMesh: 2 vertices per row for each of the 3 crossed
             // quads, so a change in rows triggers a rebuild.
-            int expectedVerts = rows * 2 * instanceGroups;
+            int expectedVerts = rows * 2 * BushCrossQuads;
             if (_bladeMesh == null || _bladeMesh.vertexCount != expectedVerts)
             {
                 if (_bladeMesh != null) SafeDestroy(_bladeMesh);
@@ -1039,23 +1038,19 @@ namespace UltimateProceduralUnderwaterAndIslands
         private static Mesh BuildSeaweedBladeMesh(int rows)
         {
             rows = Mathf.Clamp(rows, 3, 12);
-            const int instanceGroups = 3; // three crossed quads per blade
-            const float groupStepDeg = 60f;
 
-            // Two vertices per row per ribbon; long math guards the array size. Example: 6 rows
-            // gives 6 * 2 * 3 = 36.
-            long vertIndex = (long)rows + rows;
-            vertIndex *= instanceGroups;
+            // Two vertices per row per ribbon. Example: 6 rows gives 6 * 2 * 3 = 36.
+            int vertexCount = rows * 2 * BushCrossQuads;
 
-            var vertices = new Vector3[vertIndex];
-            var uvs = new Vector2[vertIndex];
+            var vertices = new Vector3[vertexCount];
+            var uvs = new Vector2[vertexCount];
             int v = 0;
 
             // Three crossed ribbons, each rotated 60 degrees from the previous one.
             // Narrow ribbons keep the silhouette line-like.
-            for (int g = 0; g < instanceGroups; g++)
+            for (int g = 0; g < BushCrossQuads; g++)
             {
-                float ang = g * groupStepDeg * Mathf.Deg2Rad;
+                float ang = g * BushCrossAngleDeg * Mathf.Deg2Rad;
                 float cos = Mathf.Cos(ang), sin = Mathf.Sin(ang);
                 for (int r = 0; r < rows; r++)
                 {
@@ -1080,9 +1075,9 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             // Each pair of rows forms 2 triangles, 6 indices. Example: 6 rows gives 5 * 6 * 3 =
             // 90.
-            var indices = new int[((long)rows - 1) * 6 * instanceGroups];
+            var indices = new int[(rows - 1) * 6 * BushCrossQuads];
             int ti = 0;
-            for (int g = 0; g < instanceGroups; g++)
+            for (int g = 0; g < BushCrossQuads; g++)
             {
                 int baseV = g * rows * 2;
                 for (int r = 0; r < rows - 1; r++)

@@ -322,7 +322,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             int samplesZ = Mathf.Max(2, Mathf.CeilToInt((maxXZ.y - minXZ.y) / spacing) + 1);
             float[] heights = new float[samplesX * samplesZ];
 
-            int mask = terrainRaycastMask.value == 0 ? -1 : terrainRaycastMask.value;
+            int mask = terrainRaycastMask.value == 0 ? Physics.AllLayers : terrainRaycastMask.value;
             for (int z = 0; z < samplesZ; z++)
             {
                 float worldZ = minXZ.y + z * spacing;

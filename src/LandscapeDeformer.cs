@@ -165,8 +165,8 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             // Only lowers the budgets on WebGL players: a configured 6 rebuilds per frame becomes
             // 2, while a configured 1 stays 1.
-            chunkRebuildsPerFrame = Mathf.Min(chunkRebuildsPerFrame, 2);
-            colliderBakesPerFrame = Mathf.Min(colliderBakesPerFrame, 1);
+            chunkRebuildsPerFrame = Mathf.Min(chunkRebuildsPerFrame, WebGlLandscapeSupport.ChunkRebuildsPerFrame);
+            colliderBakesPerFrame = Mathf.Min(colliderBakesPerFrame, WebGlLandscapeSupport.ColliderBakesPerFrame);
         }
 
         private void OnEnable()

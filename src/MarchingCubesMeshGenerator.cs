@@ -1037,12 +1037,11 @@ namespace UltimateProceduralUnderwaterAndIslands
             }
 
             // The byte size read back must match the Triangle layout, or GetData<Triangle> would
-            // misread the data.
-            const int stride = TriangleStrideBytes;
-            // Reads only the filled front of the triangle buffer, starting at offset 0.
+            // misread the data. Reads only the filled front of the triangle buffer, starting at
+            // offset 0.
             var triRequest = AsyncGPUReadback.Request(
                 _triangleBuffer,
-                numTris * stride,
+                numTris * TriangleStrideBytes,
                 0);
             while (!triRequest.done)
                 yield return null;
