@@ -647,7 +647,7 @@ namespace UltimateProceduralUnderwaterAndIslands
                 AddCarves(def.BakedOperations, margin);
         }
 
-        private void AddCarves(System.Collections.Generic.IReadOnlyList<LandscapeDeformOperation> ops, float margin)
+        private void AddCarves(IReadOnlyList<LandscapeDeformOperation> ops, float margin)
         {
             if (ops == null) return;
             for (int i = 0; i < ops.Count; i++)

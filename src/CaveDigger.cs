@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace UltimateProceduralUnderwaterAndIslands
 {
-    /// <summary>Frozen surface sample from a terrain chunk for &lt;see cref="CaveDigger"/&gt;.</summary>
+    /// <summary>Frozen surface sample from a terrain chunk for <see cref="CaveDigger"/>.</summary>
     public sealed class SurfaceHeightField
     {
         public readonly float MinX;

@@ -201,8 +201,7 @@ namespace UltimateProceduralUnderwaterAndIslands
                 digger.Dig(config, baked.Add, start, heading, constraints);
                 if (verboseLogs)
                 {
-                    Debug.Log(string.Format("CavesModule: digger {0}/{1} '{2}' emitted ", i + 1, spawns.Count, config.label) +
-                              string.Format("{0} ops.", digger.EmittedOpCount), this);
+                    Debug.Log(string.Format("CavesModule: digger {0}/{1} '{2}' emitted {3} ops.", i + 1, spawns.Count, config.label, digger.EmittedOpCount), this);
                 }
             }
 

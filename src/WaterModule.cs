@@ -537,9 +537,7 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             if (useTerrainBounds)
             {
-                Bounds b;
-                bool got = TryGetTerrainBounds(out b);
-                if (got)
+                if (TryGetTerrainBounds(out Bounds b))
                 {
                     size = new Vector2(b.size.x + boundsPadding * 2f, b.size.z + boundsPadding * 2f);
                     center = new Vector3(b.center.x, waterLevel, b.center.z);
