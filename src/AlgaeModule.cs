@@ -316,24 +316,24 @@ namespace UltimateProceduralUnderwaterAndIslands
 
         private void OnTerrainMeshReady()
         {
-            var def = ResolveDeformer();
+            var deformer = ResolveDeformer();
 
             // With no subscribed generator the source of the event is unknown, so it is treated as
             // a full regeneration.
             if (_subscribedGen == null || _subscribedGen.LastMeshReadyWasFullRegen)
             {
                 // Full terrain rebuild: every chunk's mesh is new — rebuild all grass.
-                _lastDynamicOpCount = def != null ? def.OperationCount : 0;
+                _lastDynamicOpCount = deformer != null ? deformer.OperationCount : 0;
                 _pendingDigActive = false;
                 RebuildGrass();
                 return;
             }
 
             // Partial rebuild after a dig: accumulate the bounds of the newly carved areas.
-            if (def != null && def.OperationCount > _lastDynamicOpCount)
+            if (deformer != null && deformer.OperationCount > _lastDynamicOpCount)
             {
-                var newBounds = BoundsOfNewDynamicOps(def, _lastDynamicOpCount);
-                _lastDynamicOpCount = def.OperationCount;
+                var newBounds = BoundsOfNewDynamicOps(deformer, _lastDynamicOpCount);
+                _lastDynamicOpCount = deformer.OperationCount;
                 if (newBounds.HasValue)
                 {
                     if (_pendingDigActive) _pendingDigBounds.Encapsulate(newBounds.Value);
@@ -351,7 +351,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // full build instead.
             if (!_initialBuilt && _draws.Count == 0)
             {
-                _lastDynamicOpCount = def != null ? def.OperationCount : 0;
+                _lastDynamicOpCount = deformer != null ? deformer.OperationCount : 0;
                 _pendingDigActive = false;
                 RebuildGrass();
                 return;
@@ -372,8 +372,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             RebuildGrassInBounds(_pendingDigBounds);
             // While chunk meshes are still being rebuilt the bounds stay pending, so the next
             // MeshReady clears again against the newer meshes.
-            var def = ResolveDeformer();
-            if (def == null || !def.HasPendingMeshRebuilds)
+            var deformer = ResolveDeformer();
+            if (deformer == null || !deformer.HasPendingMeshRebuilds)
                 _pendingDigActive = false;
         }
 
@@ -395,9 +395,9 @@ namespace UltimateProceduralUnderwaterAndIslands
             return true;
         }
 
-        private Bounds? BoundsOfNewDynamicOps(LandscapeDeformer def, int fromIndex)
+        private Bounds? BoundsOfNewDynamicOps(LandscapeDeformer deformer, int fromIndex)
         {
-            var ops = def.Operations;
+            var ops = deformer.Operations;
             // The margin is doubled here but added only once in the sphere radius, so the region
             // selected for update is wider than the area actually cleared.
             float margin = Mathf.Max(0f, digClearMargin) * 2f;
@@ -432,23 +432,23 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             for (int i = 0; i < _draws.Count; i++)
             {
-                var shoveled = _draws[i];
-                if (shoveled.matrixBuffer == null || !shoveled.matrixBuffer.IsValid()
-                    || shoveled.chunk == null || !shoveled.worldBounds.Intersects(worldBounds))
+                var draw = _draws[i];
+                if (draw.matrixBuffer == null || !draw.matrixBuffer.IsValid()
+                    || draw.chunk == null || !draw.worldBounds.Intersects(worldBounds))
                     continue;
 
                 // The cull kernel only hides instances inside the spheres in the existing matrix
                 // buffer; positions are not rescattered.
-                var digSpheresBuf = BindDigSpheresForChunk(shoveled.worldBounds, _cullKernel);
+                var digSpheresBuf = BindDigSpheresForChunk(draw.worldBounds, _cullKernel);
                 // Null means no sphere reaches this chunk, so the dispatch is skipped.
                 if (digSpheresBuf == null) continue;
 
-                scatterCompute.SetBuffer(_cullKernel, MatricesId, shoveled.matrixBuffer);
-                scatterCompute.SetInt(InstanceCountId, shoveled.instanceCount);
+                scatterCompute.SetBuffer(_cullKernel, MatricesId, draw.matrixBuffer);
+                scatterCompute.SetInt(InstanceCountId, draw.instanceCount);
                 // Rounds up to whole groups. Example: 520 instances / 64 = 8.125, so 9 groups; the
                 // kernel receives the count to ignore the extra threads.
-                int grp = Mathf.CeilToInt(shoveled.instanceCount / (float)ScatterGroupSize);
-                scatterCompute.Dispatch(_cullKernel, grp, 1, 1);
+                int groups = Mathf.CeilToInt(draw.instanceCount / (float)ScatterGroupSize);
+                scatterCompute.Dispatch(_cullKernel, groups, 1, 1);
 
                 digSpheresBuf.Release();
             }
@@ -638,13 +638,13 @@ namespace UltimateProceduralUnderwaterAndIslands
             // only adds to this list.
             if (!removeGrassInDigs) return;
 
-            var def = ResolveDeformer();
-            if (def == null) return;
+            var deformer = ResolveDeformer();
+            if (deformer == null) return;
 
             float margin = Mathf.Max(0f, digClearMargin);
-            AddCarves(def.Operations, margin);
+            AddCarves(deformer.Operations, margin);
             if (removeGrassInCaves)
-                AddCarves(def.BakedOperations, margin);
+                AddCarves(deformer.BakedOperations, margin);
         }
 
         private void AddCarves(IReadOnlyList<LandscapeDeformOperation> ops, float margin)
@@ -793,9 +793,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             // Caps instances at 65535 groups of 64 (4194240), the most a single one-dimensional
             // Dispatch can cover.
             int instanceCount = Mathf.Min(instancesPerChunk, 4194240);
-            // Each instance stores one 4x4 float matrix, 64 bytes; the stride happens to equal the
-            // group size constant.
-            var matrixBuffer = new ComputeBuffer(instanceCount, ScatterGroupSize)
+            // Each instance stores one 4x4 float matrix, 64 bytes.
+            var matrixBuffer = new ComputeBuffer(instanceCount, sizeof(float) * 16)
             {
                 name = $"GrassMatrices chunk {chunk.Coord}"
             };
@@ -915,37 +914,37 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             for (int i = 0; i < _draws.Count; i++)
             {
-                var shoveled = _draws[i];
-                if (shoveled.matrixBuffer == null || !shoveled.matrixBuffer.IsValid()
-                    || shoveled.chunk == null || shoveled.material == null)
+                var draw = _draws[i];
+                if (draw.matrixBuffer == null || !draw.matrixBuffer.IsValid()
+                    || draw.chunk == null || draw.material == null)
                     continue;
 
-                int count = shoveled.instanceCount;
+                int count = draw.instanceCount;
                 if (hasLodCam)
                 {
                     // Distance is taken to the nearest point of the padded chunk bounds, so a
                     // camera inside a chunk gets 0 and full density.
-                    float d2 = shoveled.worldBounds.SqrDistance(camPos);
+                    float d2 = draw.worldBounds.SqrDistance(camPos);
                     // The distance cull runs before the frustum test, since it is cheaper.
                     if (d2 > maxD2) continue;                                          // hard cull
-                    if (useFrustum && !GeometryUtility.TestPlanesAABB(_frustumPlanes, shoveled.worldBounds)) continue;
+                    if (useFrustum && !GeometryUtility.TestPlanesAABB(_frustumPlanes, draw.worldBounds)) continue;
 
                     // Lower density draws only the first N instances from the buffer, so thinning
                     // depends on the scatter order. At least 1 is drawn. Example: 520 at 0.4 gives
                     // 208.
-                    if (d2 > halfD2) count = Mathf.Max(1, Mathf.RoundToInt(shoveled.instanceCount * lodFarDensity));
-                    else if (d2 > fullD2) count = Mathf.Max(1, shoveled.instanceCount / 2);
+                    if (d2 > halfD2) count = Mathf.Max(1, Mathf.RoundToInt(draw.instanceCount * lodFarDensity));
+                    else if (d2 > fullD2) count = Mathf.Max(1, draw.instanceCount / 2);
                 }
                 else if (noCamDensity < 1f)
                 {
-                    count = Mathf.Max(1, Mathf.RoundToInt(shoveled.instanceCount * noCamDensity));
+                    count = Mathf.Max(1, Mathf.RoundToInt(draw.instanceCount * noCamDensity));
                 }
 
                 Graphics.DrawMeshInstancedProcedural(
                     _bladeMesh,
                     0,
-                    shoveled.material,
-                    shoveled.worldBounds,
+                    draw.material,
+                    draw.worldBounds,
                     count,
                     null,
                     shadowCasting,

@@ -12,9 +12,9 @@ namespace UltimateProceduralUnderwaterAndIslands
         public readonly float Cell;
         public readonly int Nx;
         public readonly int Nz;
-        private readonly float[] _h;
+        private readonly float[] _heights;
 
-        public SurfaceHeightField(float minX, float minZ, float cell, int nx, int nz, float[] h)
+        public SurfaceHeightField(float minX, float minZ, float cell, int nx, int nz, float[] heights)
         {
             MinX = minX;
             MinZ = minZ;
@@ -22,7 +22,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             Cell = Mathf.Max(cell, 0.01f);
             Nx = Mathf.Max(nx, 1);
             Nz = Mathf.Max(nz, 1);
-            _h = h;
+            _heights = heights;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             }
 
             // Row-major with x fastest: cell (3, 2) on a 10-wide grid is index 23.
-            return _h[(iz * Nx) + ix];
+            return _heights[(iz * Nx) + ix];
         }
 
         public bool TrySample(float x, float z, out float y)

@@ -74,10 +74,10 @@ namespace UltimateProceduralUnderwaterAndIslands
 
         public void GenerateFish()
         {
-            var spawner = Landscape;
-            var gen = spawner != null ? spawner.MeshGenerator : null;
+            var landscape = Landscape;
+            var gen = landscape != null ? landscape.MeshGenerator : null;
 
-            if (spawner == null || gen == null)
+            if (landscape == null || gen == null)
             {
                 Debug.LogError("FishModule: needs a Procedural World Generator with a mesh generator.", this);
                 return;
@@ -282,13 +282,13 @@ namespace UltimateProceduralUnderwaterAndIslands
                 return false;
             }
 
-            var nc = gen.NumChunks;
-            var cs = gen.BoundsSize;
+            var chunks = gen.NumChunks;
+            var chunkSize = gen.BoundsSize;
             var basePos = transform.position;
             // The volume is taken as NumChunks times chunk size, centred on this object's XZ
             // position. Example: 4 chunks of 32 m gives halfW = 64.
-            var halfW = nc.x * cs * 0.5f;
-            var halfD = nc.z * cs * 0.5f;
+            var halfW = chunks.x * chunkSize * 0.5f;
+            var halfD = chunks.z * chunkSize * 0.5f;
 
             minXZ = new Vector2(basePos.x - halfW, basePos.z - halfD);
             maxXZ = new Vector2(basePos.x + halfW, basePos.z + halfD);

@@ -298,12 +298,12 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             var pos = transform.position;
             var fleeDir = Vector3.zero;
-            var wanting_flee = fleeFromPlayer && TryGetFleeDirection(pos, out fleeDir);
-            var desired = wanting_flee ? fleeDir : _wanderDirection;
+            var wantsToFlee = fleeFromPlayer && TryGetFleeDirection(pos, out fleeDir);
+            var desired = wantsToFlee ? fleeDir : _wanderDirection;
 
             RefreshSwimBounds(pos, force: false);
 
-            if (!wanting_flee && _hasBounds)
+            if (!wantsToFlee && _hasBounds)
             {
                 ConfigureDepthRange(_cachedFloorY, _cachedSurfaceY, out var minY, out var maxY);
                 if (maxY > minY)
@@ -316,12 +316,12 @@ namespace UltimateProceduralUnderwaterAndIslands
             }
 
             _avoidTimer -= brainDt;
-            if (_avoidTimer <= 0f || wanting_flee)
+            if (_avoidTimer <= 0f || wantsToFlee)
             {
                 _avoidTimer = avoidanceRefreshInterval;
-                _cachedDesired = wanting_flee ? desired : ApplyObstacleAvoidance(pos, desired);
+                _cachedDesired = wantsToFlee ? desired : ApplyObstacleAvoidance(pos, desired);
             }
-            else if (!wanting_flee)
+            else if (!wantsToFlee)
             {
                 desired = _cachedDesired;
             }
@@ -333,8 +333,8 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             desired.Normalize();
 
-            _fleeing = wanting_flee;
-            var targetSpeed = wanting_flee ? swimSpeed * fleeSpeedMultiplier : swimSpeed;
+            _fleeing = wantsToFlee;
+            var targetSpeed = wantsToFlee ? swimSpeed * fleeSpeedMultiplier : swimSpeed;
             var desiredVelocity = desired * targetSpeed;
             _velocity = Vector3.Lerp(_velocity, desiredVelocity, 1f - Mathf.Exp(-velocitySmoothing * dt));
 
@@ -458,7 +458,7 @@ namespace UltimateProceduralUnderwaterAndIslands
                     avoidDistance,
                     layerMask,
                     out var steerDir,
-                    out var steerW))
+                    out var steerWeight))
             {
                 return desired;
             }
@@ -471,8 +471,8 @@ namespace UltimateProceduralUnderwaterAndIslands
 
             steerDir.Normalize();
 
-            var blended = Vector3.Slerp(desired, steerDir, steerW).normalized;
-            if (steerW > 0.35f)
+            var blended = Vector3.Slerp(desired, steerDir, steerWeight).normalized;
+            if (steerWeight > 0.35f)
             {
                 _targetWanderDirection = steerDir;
                 _avoidLockTimer = avoidLockDuration;

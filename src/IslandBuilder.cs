@@ -383,18 +383,18 @@ namespace UltimateProceduralUnderwaterAndIslands
                 float t = segments > 0 ? (float)i / segments : 0f;
                 float ang = baseYaw + halfOpening + t * span;
                 float dist = radius * UnityEngine.Random.Range(0.88f, 1.05f);
-                Vector3 off = center + new Vector3(Mathf.Sin(ang) * dist, 0f, Mathf.Cos(ang) * dist);
-                BuildDome(cfg, off, radius * 0.42f, height * UnityEngine.Random.Range(0.75f, 1f), emit);
+                Vector3 domeCenter = center + new Vector3(Mathf.Sin(ang) * dist, 0f, Mathf.Cos(ang) * dist);
+                BuildDome(cfg, domeCenter, radius * 0.42f, height * UnityEngine.Random.Range(0.75f, 1f), emit);
             }
 
             if (cfg.harborCarveBasin && cfg.harborBasinDepth > 0f)
             {
-                float br = radius * cfg.harborBasinRadiusScale;
+                float basinRadius = radius * cfg.harborBasinRadiusScale;
                 // The carve centre is placed at 45% of the basin depth below the surface point.
                 Vector3 basin = center + Vector3.down * cfg.harborBasinDepth * 0.45f;
                 // Emitted after all fills, so the carve removes material they added inside the
                 // horseshoe.
-                EmitCarve(cfg, basin, br, emit);
+                EmitCarve(cfg, basin, basinRadius, emit);
             }
         }
 
@@ -412,8 +412,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             {
                 float ang = i * (Mathf.PI * 2f / segments) + UnityEngine.Random.Range(-0.08f, 0.08f);
                 float dist = midR * UnityEngine.Random.Range(0.92f, 1.08f);
-                Vector3 off = center + new Vector3(Mathf.Sin(ang) * dist, 0f, Mathf.Cos(ang) * dist);
-                BuildDome(cfg, off, width * 0.55f, height * UnityEngine.Random.Range(0.7f, 1f), emit);
+                Vector3 domeCenter = center + new Vector3(Mathf.Sin(ang) * dist, 0f, Mathf.Cos(ang) * dist);
+                BuildDome(cfg, domeCenter, width * 0.55f, height * UnityEngine.Random.Range(0.7f, 1f), emit);
             }
         }
 

@@ -149,8 +149,8 @@ namespace UltimateProceduralUnderwaterAndIslands
                     raycastTopMargin,
                     out Vector2 mapMin,
                     out Vector2 mapMax,
-                    out float terrainMaxY,
-                    out float terrainVolumeExtentY))
+                    out float topY,
+                    out float maxRayDist))
             {
                 Debug.LogError("IslandsModule: could not read the landscape volume bounds.", this);
                 return;
@@ -159,8 +159,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             List<Vector3> centers = LandscapeScatter.ComputeSpawnPoints(
                 mapMin,
                 mapMax,
-                terrainMaxY,
-                terrainVolumeExtentY,
+                topY,
+                maxRayDist,
                 totalIslands,
                 edgeMargin,
                 minSeparation,

@@ -364,8 +364,8 @@ namespace UltimateProceduralUnderwaterAndIslands
             // unpadded BoundsSize cube.
             foreach (Vector3Int coord in generator.EnumerateChunkCoordsInDensityBounds(densityBounds))
             {
-                Bounds chunkWorldish = new Bounds(generator.GetChunkDensityCentre(coord), chunkVolumeSize);
-                if (!chunkWorldish.Intersects(densityBounds))
+                Bounds chunkBounds = new Bounds(generator.GetChunkDensityCentre(coord), chunkVolumeSize);
+                if (!chunkBounds.Intersects(densityBounds))
                 {
                     continue;
                 }

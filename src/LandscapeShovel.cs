@@ -136,14 +136,14 @@ namespace UltimateProceduralUnderwaterAndIslands {
 
         private bool TryEdit(bool build, out RaycastHit hit) {
             hit = default;
-            ProceduralWorldGenerator term = Landscape;
-            if (term == null) return false;
+            ProceduralWorldGenerator world = Landscape;
+            if (world == null) return false;
             // The edit centre is the hit point on the surface. Only colliders on digMask within
             // reach count, and trigger colliders are skipped.
             if (!Physics.Raycast(GetDigRay(), out hit, reach, digMask, QueryTriggerInteraction.Ignore)) return false;
 
-            if (build) term.Fill(hit.point, radius);
-            else term.Dig(hit.point, radius);
+            if (build) world.Fill(hit.point, radius);
+            else world.Dig(hit.point, radius);
             // Dug fires for both fills and digs, and only after the landscape call has been made.
             Dug?.Invoke(hit.point);
             return true;

@@ -47,12 +47,12 @@ namespace UltimateProceduralUnderwaterAndIslands {
         /// <summary>Reads the landscape bounds and scatters the configured props on its surface.</summary>
         public void GenerateProps() {
             ProceduralWorldGenerator landscape = Landscape;
-            MarchingCubesMeshGenerator mesh = landscape != null ? landscape.MeshGenerator : null;
-            if (landscape == null || mesh == null) {
+            MarchingCubesMeshGenerator generator = landscape != null ? landscape.MeshGenerator : null;
+            if (landscape == null || generator == null) {
                 Debug.LogError("PropsModule: needs a Procedural World Generator with a mesh generator.", this);
                 return;
             }
-            if (!mesh.IsGenerated) {
+            if (!generator.IsGenerated) {
                 Debug.LogWarning("PropsModule: generate the landscape first (no chunks found).", this);
                 return;
             }
@@ -60,7 +60,7 @@ namespace UltimateProceduralUnderwaterAndIslands {
                 Debug.LogWarning("PropsModule: no prop groups configured.", this);
                 return;
             }
-            if (!LandscapeScatter.TryGetMapRect(mesh, transform.position, raycastTopMargin, out Vector2 mapMin, out Vector2 mapMax, out float topY, out float maxRayDist)) {
+            if (!LandscapeScatter.TryGetMapRect(generator, transform.position, raycastTopMargin, out Vector2 mapMin, out Vector2 mapMax, out float topY, out float maxRayDist)) {
                 Debug.LogError("PropsModule: could not read the landscape volume bounds.", this);
                 return;
             }

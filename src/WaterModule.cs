@@ -799,13 +799,12 @@ namespace UltimateProceduralUnderwaterAndIslands
             // buffers are null.
             if (_rippleTex == null || _simSize <= 0) return;
 
-            // These hold the full width and depth of the area, not half, despite the names.
-            // Dividing by the full size and adding 0.5 maps the area's centre to u=0.5 and its
-            // edges to 0 and 1. The 0.001 floor only guards against division by zero.
-            float halfX = Mathf.Max(_rippleArea.z, 0.001f);
-            float halfZ = Mathf.Max(_rippleArea.w, 0.001f);
-            float u = (worldPosition.x - _rippleArea.x) / halfX + 0.5f;
-            float v = (worldPosition.z - _rippleArea.y) / halfZ + 0.5f;
+            // Dividing by the area's full width and depth and adding 0.5 maps its centre to u=0.5
+            // and its edges to 0 and 1. The 0.001 floor only guards against division by zero.
+            float sizeX = Mathf.Max(_rippleArea.z, 0.001f);
+            float sizeZ = Mathf.Max(_rippleArea.w, 0.001f);
+            float u = (worldPosition.x - _rippleArea.x) / sizeX + 0.5f;
+            float v = (worldPosition.z - _rippleArea.y) / sizeZ + 0.5f;
             if (u < 0f || u > 1f || v < 0f || v > 1f) return; // outside the simulated extent
 
             int n = _simSize;
@@ -815,7 +814,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             int cz = Mathf.Clamp(Mathf.RoundToInt(v * (n - 1)), 1, n - 2);
             // The radius is converted from metres to cells and is at least 1. For example, 1.5 m
             // on a 350 m area with n=512 gives round(2.19), which is 2 cells.
-            int rpx = Mathf.Max(1, Mathf.RoundToInt(radius / halfX * n));
+            int rpx = Mathf.Max(1, Mathf.RoundToInt(radius / sizeX * n));
 
             float s = Mathf.Clamp(strength, 0f, 4f);
 
@@ -835,8 +834,8 @@ namespace UltimateProceduralUnderwaterAndIslands
                     // The disturbance falls off linearly from full strength at the centre to 0 at
                     // rpx. Repeated hits on the same cell add up.
                     float fall = 1f - Mathf.Sqrt(distSq) / rpx;
-                    int pi = z * n + x;
-                    _rippleCur[pi] += s * fall;
+                    int cell = z * n + x;
+                    _rippleCur[cell] += s * fall;
                 }
             }
 
@@ -915,21 +914,21 @@ namespace UltimateProceduralUnderwaterAndIslands
             m.SetFloat(ID_DepthAbsorptionStrength, depthAbsorptionStrength);
 
             // waves
-            float sp = Mathf.Max(0f, waterSpeed);
+            float speed = Mathf.Max(0f, waterSpeed);
             m.SetFloat(ID_WaveAmplitude, waveAmplitude);
             m.SetFloat(ID_WaveScale, waveScale);
-            m.SetFloat(ID_WaveSpeed, waveSpeed * sp);
+            m.SetFloat(ID_WaveSpeed, waveSpeed * speed);
             m.SetVector(ID_WaveDirectionA, new Vector4(waveDirectionA.x, waveDirectionA.y, 0f, 0f));
             m.SetVector(ID_WaveDirectionB, new Vector4(waveDirectionB.x, waveDirectionB.y, 0f, 0f));
             m.SetFloat(ID_SecondaryWaveAmplitude, secondaryWaveAmplitude);
             m.SetFloat(ID_SecondaryWaveScale, secondaryWaveScale);
-            m.SetFloat(ID_SecondaryWaveSpeed, secondaryWaveSpeed * sp);
+            m.SetFloat(ID_SecondaryWaveSpeed, secondaryWaveSpeed * speed);
             m.SetFloat(ID_NormalStrength, normalStrength);
 
             // flow
             m.SetFloat(ID_FlowStrength, flowStrength);
             m.SetFloat(ID_FlowScale, flowScale);
-            m.SetFloat(ID_FlowSpeed, flowSpeed * sp);
+            m.SetFloat(ID_FlowSpeed, flowSpeed * speed);
 
             // foam
             m.SetFloat(ID_FoamIntensity, foamIntensity);
@@ -941,7 +940,7 @@ namespace UltimateProceduralUnderwaterAndIslands
             // caustics
             m.SetFloat(ID_CausticsIntensity, causticsIntensity);
             m.SetFloat(ID_CausticsScale, causticsScale);
-            m.SetFloat(ID_CausticsSpeed, causticsSpeed * sp);
+            m.SetFloat(ID_CausticsSpeed, causticsSpeed * speed);
             m.SetFloat(ID_CausticsDepthFade, causticsDepthFade);
 
             // refraction / specular
